@@ -1,7 +1,6 @@
 using ExcelDna.Integration;
 using ExcelDna.Integration.CustomUI;
 using BrateLin.Entities;
-using BrateLin.Enums;
 using BrateLin.Forms;
 using BrateLin.Managers;
 using BrateLin.Services;
@@ -110,7 +109,7 @@ namespace BrateLin
 
                     if (existingForm.InvokeRequired)
                     {
-                        existingForm.BeginInvoke((Action)(() => existingForm.UpdateInfluenceTree()));
+                        existingForm.BeginInvoke((System.Action)(() => existingForm.UpdateInfluenceTree()));
                     }
                     else
                     {
@@ -144,7 +143,7 @@ namespace BrateLin
                     {
                         if (existingForm.InvokeRequired)
                         {
-                            existingForm.BeginInvoke((Action)(() => existingForm.UpdateInfluenceFormulaTree()));
+                            existingForm.BeginInvoke((System.Action)(() => existingForm.UpdateInfluenceFormulaTree()));
                         }
                         else
                         {
@@ -273,11 +272,11 @@ namespace BrateLin
                                 {
                                     if (existingForm.InvokeRequired)
                                     {
-                                        existingForm.BeginInvoke((Action)(() =>
+                                        existingForm.BeginInvoke((System.Action)(() =>
                                         {
                                             existingForm.Activate();
                                         }));
-                                        existingForm.BeginInvoke((Action)(() =>
+                                        existingForm.BeginInvoke((System.Action)(() =>
                                         {
                                             existingForm.SetNewRootTree(finalRootCell);
                                         }));
@@ -365,7 +364,7 @@ namespace BrateLin
                 {
                     if (form.InvokeRequired)
                     {
-                        form.BeginInvoke((Action)(() => SafeClose(form)));
+                        form.BeginInvoke((System.Action)(() => SafeClose(form)));
                     }
                     else
                     {

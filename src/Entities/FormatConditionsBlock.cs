@@ -1,5 +1,4 @@
 using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Core;
 using System;
 using System.Drawing;
 using BrateLin.Managers;

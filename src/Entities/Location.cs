@@ -207,8 +207,8 @@ namespace BrateLin.Entities
 
            foreach (var cellPosition in CellPosition.ParseCellRangeRegex(location.CellsLink))
            {
-              var row = cellPosition.Item1;
-              var col = cellPosition.Item2;
+              var row = cellPosition.row;
+              var col = cellPosition.col;
               cells.Add(new CellPosition(worksheetName, row, col));
            }
 

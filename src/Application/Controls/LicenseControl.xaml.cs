@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using BrateLin.Managers;
 
-namespace BrateLin.Application.Controls
+namespace BrateLin.Controls
 {
     /// <summary>
     /// Логика взаимодействия для LicenseControl.xaml

@@ -4,10 +4,8 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using BrateLin.Controls.ShortcutsBindingControls;
 using BrateLin.Managers;
 using BrateLin.Models;
-using BrateLin.Extensions.SearchInFile;
 using System.Windows.Controls.Primitives;
 
 namespace BrateLin.Controls

@@ -1,6 +1,5 @@
 using BrateLin.Entities.FormatConditionsBlock.MacrosSection.Axes;
 using BrateLin.Managers;
-using Office = Microsoft.Office.Core;
 using Excel = Microsoft.Office.Interop.Excel;
 using System;
 using System.Collections.Generic;

@@ -1,0 +1,16 @@
+namespace BrateLin
+{
+	/// <summary>
+	/// Приоритеты операторов Excel, от высшего к низшему
+	/// </summary>
+	public enum OperationPrecedence
+	{
+		ReferenceOperators,
+		Percent,
+		Exponentiation,
+		MultiplicationAndDivision,
+		AdditionAndSubtraction,
+		Concatenation,
+		Comparison
+	}
+}
