@@ -27,7 +27,7 @@ namespace BrateLin.Support
                 if (_httpClient != null)
                     return _httpClient;
 
-                string serverUrl = "https://pub.vendor.example/api/";
+                string serverUrl = Environment.GetEnvironmentVariable("BRATELIN_API_URL") ?? "https://pub.vendor.example/api/"; // переменная среды указывает на другой сервер
 
                 var handler = new System.Net.Http.HttpClientHandler
                 {
