@@ -71,6 +71,7 @@ namespace BrateLin
                     Settings._oldRTBText = activeCell.Formula;
                 }
                 activeCell.Value = Settings._oldRTBText;
+                await ShowInfluenceForm((Application)ExcelDnaUtil.Application, activeCell);
             }
             catch (Exception ex)
             {
@@ -84,7 +85,7 @@ namespace BrateLin
             string newFormula = "";
             try
             {
-                dynamic dynamicActiveCell = excelController.Application.ActiveCell;
+                dynamic dynamicActiveCell = excelController.Excel.ActiveCell;
                 if (dynamicActiveCell != null)
                 {
                     newFormula = dynamicActiveCell.Formula;
@@ -176,7 +177,7 @@ namespace BrateLin
             }
 
             var cts = new CancellationTokenSource();
-            ExcelController excelController = new ExcelController();
+            ExcelController excelController = new ExcelController(excelApp);
             var searchTask = Task.Run(() => excelController.SearchDependCells(cts.Token));
             _ = ShowProgressFormAsync(cts, searchTask);
             try

@@ -12,6 +12,25 @@ namespace BrateLin.Entities
           PreserveReferencesHandling = PreserveReferencesHandling.Objects
        };
 
+       /// <summary>
+       /// Вид узла, заданного текстом (не разбором формулы)
+       /// </summary>
+       public enum NodeTypeEnum
+       {
+          String
+       }
+
+       public FormulaNode()
+       {
+       }
+
+       public FormulaNode(NodeTypeEnum type, string text)
+       {
+          Type = type.ToString();
+          ShortName = text;
+          FullName = text;
+       }
+
        public string ShortName { get; set; } = string.Empty;
 
         public string RootFormulaText { get; set; }

@@ -28,6 +28,16 @@ namespace BrateLin.Entities
             DetermineAddressType(cellsLink);
         }
 
+        /// <summary>
+        /// Расположение ячейки Excel в книге (адрес без "$")
+        /// </summary>
+        public static Location From(dynamic range, Microsoft.Office.Interop.Excel.Workbook workbook)
+        {
+            string worksheetName = range.Worksheet.Name;
+            string address = range.Address;
+            return new Location(workbook.Name, worksheetName.Replace("'", "''"), address.Replace("$", ""));
+        }
+
         public Location(string workbookName, string worksheetName, string cellsLink)
         {
             if (string.IsNullOrWhiteSpace(workbookName))

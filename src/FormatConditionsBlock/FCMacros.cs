@@ -1,5 +1,10 @@
 using System;
 using BrateLin.Entities.FormatConditionsBlock;
+using BrateLin.Entities.FormatConditionsBlock.MacrosSection.Fill;
+using BrateLin.Entities.FormatConditionsBlock.MacrosSection.Format;
+using BrateLin.Entities.FormatConditionsBlock.MacrosSection.Insertion;
+using BrateLin.Managers;
+using BrateLin.Support;
 using Excel = Microsoft.Office.Interop.Excel;
 
 
@@ -9,8 +14,104 @@ namespace BrateLin
     {
         public static Excel.Application ExApp { get; set; }
 
+        /// <summary>
+        /// Задаёт выделенным ячейкам числовой формат из настроек макроса
+        /// </summary>
         public static void FormatMacro()
         {
+            if (ExApp.Selection is Excel.Range selection)
+            {
+                selection.NumberFormat = ExcelCellFormatConverter.Instance.NumberFormat;
+            }
+        }
+
+        /// <summary>
+        /// Вставляет скопированное в выделение по настройкам вставки. Форматы "формулы/значения и числовые форматы"
+        /// не работают через взаимодействие .NET: их вставляем в два шага
+        /// </summary>
+        public static void PasteErrorHandling(dynamic sheet, dynamic activeCell)
+        {
+            ExApp.Interactive = false;
+            try
+            {
+                switch (SettingsManager.InsertionFormatSet)
+                {
+                    case Excel.XlPasteType.xlPasteFormulasAndNumberFormats:
+                        PasteInTwoSteps(Excel.XlPasteType.xlPasteFormulas);
+                        break;
+                    case Excel.XlPasteType.xlPasteValuesAndNumberFormats:
+                        PasteInTwoSteps(Excel.XlPasteType.xlPasteValues);
+                        break;
+                    default:
+                        InsertionManager.Instance.ApplyInsertion();
+                        break;
+                }
+            }
+            finally
+            {
+                ExApp.Interactive = true;
+            }
+        }
+
+        private static void PasteInTwoSteps(Excel.XlPasteType contents)
+        {
+            if (!(ExApp.Selection is Excel.Range selection))
+                return;
+            selection.PasteSpecial(contents, InsertionManager.Instance.GetOperation(), SettingsManager.SkipEmptyCells, SettingsManager.Transposition);
+            selection.PasteSpecial(Excel.XlPasteType.xlPasteFormats, Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, SettingsManager.SkipEmptyCells, SettingsManager.Transposition);
+        }
+
+        /// <summary>
+        /// Связывает каждую пустую ячейку выделения с ячейкой слева (выделена одна строка) или сверху,
+        /// помечает заполненные ячейки. Возвращает заполненный диапазон или null
+        /// </summary>
+        public static dynamic EqualCellContent(dynamic sheet, dynamic activeCell)
+        {
+            Excel.Range selection = ExApp.Selection as Excel.Range;
+            if (selection == null)
+                return null;
+
+            bool linkLeft = selection.Rows.Count == 1;
+            Excel.Range filled = null;
+            using (new ExcelState(ExApp, ExcelStateFlags.ScreenUpdating))
+            {
+                foreach (Excel.Range cell in selection.Cells)
+                {
+                    if ((string)cell.Formula != "" || (linkLeft ? cell.Column == 1 : cell.Row == 1))
+                        continue;
+                    cell.FormulaR1C1 = linkLeft ? "=RC[-1]" : "=R[-1]C";
+                    filled = filled == null ? cell : ExApp.Union(filled, cell);
+                }
+            }
+            if (filled != null)
+            {
+                FillMacroManager.Instance.AddFilling(filled);
+            }
+            return filled;
+        }
+
+        /// <summary>
+        /// Включает/отключает оси на листе
+        /// </summary>
+        public static void FormatAxis(dynamic sheet)
+        {
+            AxisMacro();
+        }
+
+        /// <summary>
+        /// Книги, на которые ссылается книга листа
+        /// </summary>
+        public static System.Collections.Generic.List<string> FindExternalLinks(dynamic sheet)
+        {
+            Excel.Workbook workbook = sheet.Parent;
+            object linkSources = workbook.LinkSources(Excel.XlLink.xlExcelLinks);
+            var links = new System.Collections.Generic.List<string>();
+            if (linkSources != null)
+            {
+                foreach (string source in (Array)linkSources)
+                    links.Add(source);
+            }
+            return links;
         }
 
         public static void PasteMacro()

@@ -13,13 +13,16 @@ namespace Microsoft.Office.Interop.Excel
     public interface AppEvents_Event
     {
         event AppEvents_WindowActivateEventHandler WindowActivate;
+        event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
+        event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
+        event AppEvents_SheetBeforeDeleteEventHandler SheetBeforeDelete;
     }
 
     public interface _Application
     {
     }
 
-    public class Application : _Application, AppEvents_Event
+    public partial class Application : _Application, AppEvents_Event
     {
         internal readonly object Sync = new object();
         private Workbook _activeWorkbook;

@@ -12,7 +12,7 @@ namespace Microsoft.Office.Interop.Excel
 {
     internal enum RangeKind { Cells, Rows, Columns }
 
-    public class Range : DynamicObject, IEnumerable
+    public partial class Range : DynamicObject, IEnumerable
     {
         private readonly RangeKind _kind;
 
@@ -185,6 +185,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Worksheet.Activate();
             Worksheet.Workbook.Window.Select(this, null);
+            Application.RaiseSelectionChange(Worksheet, this);
             return true;
         }
 

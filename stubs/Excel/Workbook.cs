@@ -55,7 +55,7 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Workbook
+    public partial class Workbook
     {
         private string _fullName, _name;
         private Worksheet _activeSheet;
@@ -116,6 +116,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public void Close(object SaveChanges = null)
         {
+            if (Application.RaiseBeforeClose(this)) return;
             if (SaveChanges is bool save && save) Save();
             Application.Workbooks.Items.Remove(this);
             if (Application.ActiveWorkbook == this)

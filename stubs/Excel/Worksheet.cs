@@ -9,10 +9,11 @@ namespace Microsoft.Office.Interop.Excel
 {
     public interface _Worksheet
     {
+        RangeAccessor Range { get; }
         void Unprotect(object Password = null);
     }
 
-    public class Worksheet : _Worksheet
+    public partial class Worksheet : _Worksheet
     {
         internal Worksheet(Workbook wb, IXLWorksheet xl)
         {

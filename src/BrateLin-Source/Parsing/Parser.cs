@@ -28,6 +28,20 @@ namespace BrateLin
 			this._worksheetName = worksheetName.Replace("'", "''");
 		}
 
+		/// <summary>
+		/// Разбирает формулу ячейки в дерево частей (глубина от 1: корень - сама ячейка)
+		/// </summary>
+		public FormulaNode Parse(string formula)
+		{
+			this._fullFormula = formula;
+			var node = this.ParseInternal(ExcelFormulaParser.Parse(formula));
+			if (node != null)
+			{
+				this.FixNodesDepth(node, 1);
+			}
+			return node;
+		}
+
 		private void FixNodesDepth(FormulaNode node, int depth)
 		{
 			node.Depth = depth;

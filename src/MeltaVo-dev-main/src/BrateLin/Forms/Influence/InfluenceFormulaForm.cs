@@ -181,7 +181,7 @@ namespace BrateLin.Forms
 
         private void InfluenceFormulaForm_Activated(object sender, EventArgs e)
         {
-
+            _wpf?.Window_Activated();
         }
 
         private void InfluenceFormulaForm_Deactivate(object sender, EventArgs e)
@@ -398,6 +398,35 @@ namespace BrateLin.Forms
             _rtbFullFormula = fullFormula;
         }
 
+        public string GetFormula()
+        {
+            return _rtbFullFormula;
+        }
+
+        /// <summary>
+        /// Перестраивает дерево по текущей формуле корневой ячейки
+        /// </summary>
+        public async void UpdateInfluenceTree()
+        {
+            var cell = _exApp.Range[RootCellLocation.ExcelPathStyleLink];
+            var (root, formulaText) = await ExcelCommands.BuildInfluenceTree(_exApp, cell);
+            SetNewRootTree(root);
+            SetRichTextBoxText(formulaText);
+        }
+
+        /// <summary>
+        /// Записывает отредактированную формулу в корневую ячейку и перестраивает дерево
+        /// </summary>
+        public void UpdateInfluenceFormulaTree()
+        {
+            var cell = _exApp.Range[RootCellLocation.ExcelPathStyleLink];
+            if (SettingsManager.LocalFormulaLanguageSet)
+                cell.FormulaLocal = fullFormulaRtb.Text;
+            else
+                cell.Formula = fullFormulaRtb.Text;
+            UpdateInfluenceTree();
+        }
+
         public void SetNewRootTree(FormulaNode node)
         {
             _wpf.UpdateTree(node);
@@ -578,6 +607,8 @@ namespace BrateLin.Forms
             this.Name = "InfluenceFormulaForm";
             this.ShowIcon = false;
             this.Text = "Влияющие";
+            this.Activated += new System.EventHandler(this.InfluenceFormulaForm_Activated);
+            this.Deactivate += new System.EventHandler(this.InfluenceFormulaForm_Deactivate);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.InfluenceFormulaForm_FormClosing);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.InfluenceFormulaForm_KeyDown);
             this.ResumeLayout(false);

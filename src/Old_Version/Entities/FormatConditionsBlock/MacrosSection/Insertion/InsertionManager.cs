@@ -32,7 +32,7 @@ namespace BrateLin.Entities.FormatConditionsBlock.MacrosSection.Insertion
             }
         }
 
-        private Excel.XlPasteSpecialOperation GetOperation()
+        internal Excel.XlPasteSpecialOperation GetOperation()
         {
             switch (SettingsManager.PasteOperation)
             {
