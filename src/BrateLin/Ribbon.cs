@@ -352,6 +352,16 @@ namespace BrateLin
         {
             ExcelCommands.CallShortCutWeightAnalyze();
         }
+
+        public void MainSettingsButtonPressed(IRibbonControl control)
+        {
+            new MainSettingsForm().Show();
+        }
+
+        public void MacrosSettingsButtonPressed(IRibbonControl control)
+        {
+            new MacrosSettingsForm().Show();
+        }
     }
     
     public class AxHostConverter : System.Windows.Forms.AxHost
