@@ -183,6 +183,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic Select()
         {
+            if (Worksheet.Visible != XlSheetVisibility.xlSheetVisible) throw A1.Error();
             Worksheet.Activate();
             Worksheet.Workbook.Window.Select(this, null);
             Application.RaiseSelectionChange(Worksheet, this);

@@ -11,7 +11,8 @@ namespace BrateLin.Tests
         [Fact]
         public void ExcelStateSwitchesExcelForTheOperationAndRestoresIt()
         {
-            var app = ExcelBook.Open(wb => wb.AddWorksheet("Лист1"));
+            ExcelBook.Open(wb => wb.AddWorksheet("Лист1"));
+            var app = ExcelBook.App;
             using (new ExcelState(app, ExcelStateFlags.All))
             {
                 Assert.False(app.ScreenUpdating);

@@ -10,8 +10,7 @@ namespace BrateLin.Tests
 {
     public class LicenceTests
     {
-        // формы без цикла сообщений: продолжения await не ждут его
-        public LicenceTests() => WindowsFormsSynchronizationContext.AutoInstall = false;
+        public LicenceTests() => _ = ExcelBook.App;
 
         [Fact]
         public async Task KeyActivationIsRefusedWithTheServersMessage()
