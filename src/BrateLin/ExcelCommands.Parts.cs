@@ -44,7 +44,8 @@ namespace BrateLin
         internal static async Task<(FormulaNode root, string formulaText)> BuildInfluenceTree(Application app, Range cell)
         {
             string formula = cell.Formula;
-            Location rootLocation = Location.From(cell, cell.Worksheet.Parent);
+            Workbook workbook = cell.Worksheet.Parent;
+            Location rootLocation = Location.From(cell, workbook);
             var root = new FormulaNode
             {
                 ShortName = cell.Address,
@@ -57,7 +58,7 @@ namespace BrateLin
                 Length = formula.Length
             };
 
-            var parsed = new Parser(rootLocation.WorkbookName, cell.Worksheet.Name).Parse(formula);
+            var parsed = new Parser(workbook.Name, cell.Worksheet.Name).Parse(formula);
             if (parsed != null)
             {
                 parsed.Parent = root;
