@@ -19,7 +19,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The other workbooks that formulas and names refer to; null when there is none, as in Excel.</summary>
         public dynamic LinkSources(object Type = null)
         {
-            var books = FormulaCells().Select(c => c.FormulaA1).Concat(XL.DefinedNames.Select(n => n.RefersTo))
+            var books = FormulaCells().Select(c => c.FormulaA1).Concat(XL.DefinedNames.Select(n => n.RefersTo)).Concat(OtherNames.Select(n => (string)n.RefersTo))
                 .SelectMany(f => BookRx.Matches(f ?? "").Cast<Match>().Select(m => m.Groups[1].Value))
                 .Distinct(StringComparer.OrdinalIgnoreCase).ToArray();
             return books.Length == 0 ? null : books.Cast<object>().ToArray();

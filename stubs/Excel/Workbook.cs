@@ -85,6 +85,9 @@ namespace Microsoft.Office.Interop.Excel
         public Sheets Sheets => Worksheets;
         public dynamic ActiveSheet => _activeSheet;
         public Names Names => new Names(this, XL.DefinedNames);
+
+        /// <summary>Names whose reference ClosedXML cannot parse (into other books): kept by the stand-in, not saved.</summary>
+        internal readonly List<Name> OtherNames = new List<Name>();
         public bool Saved { get; set; } = true;
 
         public void Activate()
@@ -166,13 +169,35 @@ namespace Microsoft.Office.Interop.Excel
         private readonly IXLDefinedNames _names;
         internal Names(Workbook wb, IXLDefinedNames names) { _wb = wb; _names = names; }
 
-        public int Count => _names.Count();
-        public IEnumerator GetEnumerator() => _names.ToList().Select(n => (Name)new DefinedName(n)).GetEnumerator();
+        private List<Name> Items => _names.ToList().Select(n => (Name)new DefinedName(n)).Concat(_wb.OtherNames).ToList();
+        public int Count => Items.Count;
+        public IEnumerator GetEnumerator() => Items.GetEnumerator();
 
         public Name Add(string Name, object RefersTo)
         {
-            return new DefinedName(_names.Add(Name, Convert.ToString(RefersTo).TrimStart('=')));
+            string text = Convert.ToString(RefersTo).TrimStart('=');
+            try
+            {
+                return new DefinedName(_names.Add(Name, text));
+            }
+            catch (ClosedXML.Parser.ParsingException)
+            {
+                var name = new OtherName(_wb, Name, text);
+                _wb.OtherNames.Add(name);
+                return name;
+            }
         }
+    }
+
+    internal sealed class OtherName : Name
+    {
+        private readonly Workbook _wb;
+        internal OtherName(Workbook wb, string name, string refersTo) { _wb = wb; Name = name; RefersTo = "=" + refersTo; }
+
+        public string Name { get; }
+        public dynamic RefersTo { get; set; }
+        public bool Visible { get; set; } = true;
+        public void Delete() => _wb.OtherNames.Remove(this);
     }
 
     /// <summary>A defined name (an interface, as in the interop, so that it can have a member Name).</summary>
