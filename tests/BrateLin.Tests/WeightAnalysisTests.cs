@@ -1,0 +1,49 @@
+using System.IO;
+using System.Linq;
+using BrateLin.Entities;
+using ClosedXML.Excel;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Xunit;
+
+namespace BrateLin.Tests
+{
+    public class WeightAnalysisTests
+    {
+        [Fact]
+        public void ReportHasTheSheetsTheirStateRowsPastTheDataAndTheHiddenName()
+        {
+            var book = ExcelBook.Open(wb =>
+            {
+                var data = wb.AddWorksheet("Данные");
+                for (int r = 1; r <= 10; r++) data.Cell(r, 1).Value = r;
+                data.Range("A11:C100").Style.Fill.BackgroundColor = XLColor.Yellow;
+                wb.AddWorksheet("Скрытый").Hide();
+                wb.DefinedNames.Add("Скрытое", "Данные!$A$1:$A$10").Visible = false;
+                wb.DefinedNames.Add("Видимое", "Данные!$A$1");
+            });
+
+            var report = FileAnalysisCalculator.CalculateAllValues(book.FullName);
+
+            Assert.Equal(new[] { "Данные", "Скрытый" }, report.sheetsStats.Select(s => s.Name).OrderBy(n => n));
+            var data = report.sheetsStats.Single(s => s.Name == "Данные");
+            Assert.Equal(SheetStateValues.Visible, data.SheetStateVisible);
+            Assert.Equal(SheetStateValues.Hidden, report.sheetsStats.Single(s => s.Name == "Скрытый").SheetStateVisible);
+            Assert.Equal("90", data.RowCountUntilTheEndReadable);
+            Assert.Equal(2, report.definedNamedRange);
+            Assert.Equal(1, report.hiddenNamedRanges);
+            Assert.Equal(new FileInfo(book.FullName).Length, report.fileSizeStats.FinalSize + report.fileSizeStats.OtherSize, 0);
+            Assert.True(report.fileSizeStats.sizeDict[FileSizeEnum.StylesSize].Size > 0);
+        }
+
+        [Fact]
+        public void WorkbookNeverSavedGivesTheErrorMessageAndNoReport()
+        {
+            ExcelBook.App.Workbooks.Add();
+            using (var closer = new ModalCloser())
+            {
+                Assert.Null(FileAnalysisCalculator.CalculateAllValues(ExcelBook.App.ActiveWorkbook.FullName));
+                Assert.Contains(closer.Seen, s => s.Contains("Внимание!"));
+            }
+        }
+    }
+}
