@@ -440,7 +440,7 @@ namespace BrateLin
         {
             try
             {
-                foreach (Excel.Workbook workbook in _excel.Workbooks)
+                foreach (Excel.Workbook workbook in new[] { Workbook }.Concat(_excel.Workbooks.Cast<Excel.Workbook>())) // сначала текущая книга
                 {
                     try
                     {

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using BrateLin.Forms;
 using BrateLin.Services;
 using BrateLin.Support;
+using System.Linq;
 using Xunit;
 
 namespace BrateLin.Tests
@@ -25,6 +26,24 @@ namespace BrateLin.Tests
             Assert.Empty(LicenseManager.GetUsedKeys());
             Assert.False(await LicenseManager.IsLicenseValid());
             Assert.False(LicenseManager.IsLicenseValidLocal());
+        }
+
+        [Fact]
+        public void GatedCommandOpensTheLicenceWindowAndDoesNotRunItsMacro()
+        {
+            var server = VendorApi.Server;
+            var book = ExcelBook.Open(wb => wb.AddWorksheet("Лист1").Cell("A1").Value = 1234.5);
+            ExcelBook.App.Range["A1"].Select();
+            Managers.SettingsManager.ExcelFormatSet = Entities.FormatConditionsBlock.MacrosSection.Format.ExcelCellFormatHelper.ExcelFormat.Percentage;
+            Entities.FormatConditionsBlock.MacrosSection.Format.ExcelCellFormatConverter.Instance.ReInit();
+
+            using (var closer = new ModalCloser(form => form is LicenseForm && ModalCloser.Texts(form).Contains("Статус лицензии: Неактивна")))
+            {
+                new Ribbon().FormatMacroButtonPressed(new StartTests.Control { Id = "formatButton" });
+                Assert.Contains(closer.Seen, s => s.StartsWith("LicenseForm") && s.Contains("Статус лицензии: Неактивна"));
+            }
+            Assert.Equal("General", ExcelBook.App.Range["A1"].NumberFormat);
+            Managers.SettingsManager.ExcelFormatSet = Entities.FormatConditionsBlock.MacrosSection.Format.ExcelCellFormatHelper.ExcelFormat.General;
         }
 
         [Fact]
