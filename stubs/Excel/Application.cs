@@ -30,7 +30,7 @@ namespace Microsoft.Office.Interop.Excel
         public Application()
         {
             Workbooks = new Workbooks(this);
-            Range = new RangeAccessor(ResolveActive);
+            Range = new RangeAccessor((cell1, cell2) => Resolve(cell1, cell2, ActiveSheet as Worksheet));
         }
 
         public event AppEvents_WindowActivateEventHandler WindowActivate;
@@ -116,11 +116,12 @@ namespace Microsoft.Office.Interop.Excel
             if (workbook != null) WindowActivate?.Invoke(workbook, workbook.Window);
         }
 
-        private XRange ResolveActive(object cell1, object cell2)
+        /// <summary>Range[Cell1, Cell2]: a reference text or a range, spanned to the second one when given.</summary>
+        internal XRange Resolve(object cell1, object cell2, Worksheet context)
         {
             if (cell1 is XRange r1)
                 return cell2 is XRange r2 ? r1.Worksheet.Span(r1, r2) : r1;
-            var range = Resolve(Convert.ToString(cell1), ActiveSheet as Worksheet);
+            var range = Resolve(Convert.ToString(cell1), context);
             return cell2 == null || cell2 == Type.Missing ? range : range.Worksheet.Span(range, Resolve(Convert.ToString(cell2), range.Worksheet));
         }
 

@@ -19,7 +19,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Workbook = wb;
             XL = xl;
-            Range = new RangeAccessor(ResolveHere);
+            Range = new RangeAccessor((cell1, cell2) => Application.Resolve(cell1, cell2, this));
         }
 
         internal IXLWorksheet XL { get; }
@@ -89,13 +89,5 @@ namespace Microsoft.Office.Interop.Excel
 
         private XRange Whole(RangeKind kind) =>
             new XRange(this, new List<Area> { new Area(1, 1, A1.MaxRows, A1.MaxCols) }, kind);
-
-        private XRange ResolveHere(object cell1, object cell2)
-        {
-            if (cell1 is XRange r1)
-                return cell2 is XRange r2 ? Span(r1, r2) : r1;
-            var range = Application.Resolve(Convert.ToString(cell1), this);
-            return cell2 == null || cell2 == Type.Missing ? range : Span(range, Application.Resolve(Convert.ToString(cell2), this));
-        }
     }
 }
