@@ -84,11 +84,10 @@ namespace BrateLin
         }
 
         /// <summary>
-        /// Окно "Влияющие" активной ячейки: уже открытое для неё обновляется, иначе открывается новое
+        /// Окно "Влияющие" с деревом ячейки: уже открытое для неё обновляется, иначе открывается новое
         /// </summary>
-        private static async Task ShowInfluenceForm(Application app, Range cell)
+        private static void ShowInfluenceForm(Application app, FormulaNode root, string formulaText)
         {
-            var (root, formulaText) = await BuildInfluenceTree(app, cell);
             string workbookName = app.ActiveWorkbook.Name;
             var existingForm = FormManager.GetOpenedInfluenceForm(workbookName, root.Location, workbookName);
             if (existingForm != null)

@@ -71,7 +71,8 @@ namespace BrateLin
                     Settings._oldRTBText = activeCell.Formula;
                 }
                 activeCell.Value = Settings._oldRTBText;
-                await ShowInfluenceForm((Application)ExcelDnaUtil.Application, activeCell);
+                var (root, formulaText) = await BuildInfluenceTree((Application)ExcelDnaUtil.Application, (Range)activeCell);
+                ShowInfluenceForm((Application)ExcelDnaUtil.Application, root, formulaText);
             }
             catch (Exception ex)
             {
@@ -412,6 +413,7 @@ namespace BrateLin
                 LicenseManager.ShowLicenseForm();
                 return;
             }
+            MacrosLib.FormatMacro();
         }
         [ExcelCommand]
         public static async void CallShortCutPasteMacro()
