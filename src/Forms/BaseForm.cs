@@ -110,6 +110,20 @@ namespace BrateLin.Forms
         }
 
         /// <summary>
+        /// Окно-диалог по размеру содержимого: элементы идут сверху вниз в возвращаемой панели
+        /// </summary>
+        protected FlowLayoutPanel DialogLayout()
+        {
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = MinimizeBox = false;
+            AutoSize = true;
+            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(16) };
+            Controls.Add(panel);
+            return panel;
+        }
+
+        /// <summary>
         /// Показывает форму немодально поверх окна Excel
         /// </summary>
         public void RunModelessForm()

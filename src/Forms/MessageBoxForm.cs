@@ -35,14 +35,8 @@ namespace BrateLin.Forms
         public MessageBoxForm()
         {
             Text = "BrateLin";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             HideInTaskBar();
-            var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(16) };
-            panel.Controls.Add(_label);
-            Controls.Add(panel);
+            DialogLayout().Controls.Add(_label);
         }
 
         /// <summary>

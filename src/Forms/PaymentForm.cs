@@ -36,18 +36,13 @@ namespace BrateLin.Forms
             _mac = mac ?? LicenseManager.GetMacAddress();
 
             Text = "Оплата лицензии";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             ScreenLocation(0, 0, 0, 0);
 
             var cancelButton = new Button { Text = "Закрыть", AutoSize = true, DialogResult = DialogResult.Cancel };
-            var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(16) };
+            var panel = DialogLayout();
             panel.Controls.Add(_statusLabel);
             panel.Controls.Add(_paymentLink);
             panel.Controls.Add(cancelButton);
-            Controls.Add(panel);
             CancelButton = cancelButton;
 
             _statusLabel.Text = "Создание счёта на оплату...";

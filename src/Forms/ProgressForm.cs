@@ -15,10 +15,7 @@ namespace BrateLin.Forms
         public ProgressForm(CancellationTokenSource cts)
         {
             Text = "BrateLin";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
             ControlBox = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             TopMost = true;
             HideInTaskBar();
             ScreenLocation(0, 0, 0, 0);
@@ -29,11 +26,10 @@ namespace BrateLin.Forms
                 cts.Cancel();
                 _label.Text = "Остановка...";
             };
-            var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(16) };
+            var panel = DialogLayout();
             panel.Controls.Add(_label);
             panel.Controls.Add(_progressBar);
             panel.Controls.Add(stopButton);
-            Controls.Add(panel);
         }
 
         public string ProgressText => _label.Text;

@@ -22,10 +22,6 @@ namespace BrateLin.Forms
         public RemoveLinksConfirmationForm()
         {
             Text = "Удаление внешних связей";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = MinimizeBox = false;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
             HideInTaskBar();
 
             var confirmButton = new Button { Text = "Удалить связи", AutoSize = true };
@@ -37,11 +33,10 @@ namespace BrateLin.Forms
             var buttons = new FlowLayoutPanel { AutoSize = true };
             buttons.Controls.Add(confirmButton);
             buttons.Controls.Add(cancelButton);
-            var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(16) };
+            var panel = DialogLayout();
             panel.Controls.Add(new Label { Text = "Книга ссылается на файлы:", AutoSize = true });
             panel.Controls.Add(_linksListBox);
             panel.Controls.Add(buttons);
-            Controls.Add(panel);
 
             ListLinks.CollectionChanged += (s, e) =>
             {
