@@ -41,7 +41,6 @@ namespace Microsoft.Office.Interop.Excel
         public Window ActiveWindow => _activeWorkbook?.Window;
         public XRange ActiveCell => ActiveWindow?.ActiveCell;
         public dynamic Selection => ActiveWindow?.Selection;
-        public dynamic Parent => this;
 
         public bool ScreenUpdating { get; set; } = true;
         public bool DisplayAlerts { get; set; } = true;

@@ -2,13 +2,13 @@
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlSheetVisibility { xlSheetVisible = -1, xlSheetHidden = 0, xlSheetVeryHidden = 2 }
-    public enum XlCalculation { xlCalculationAutomatic = -4105, xlCalculationManual = -4135, xlCalculationSemiautomatic = 2 }
-    public enum XlMousePointer { xlDefault = -4143, xlWait = 2, xlNorthwestArrow = 1, xlIBeam = 3 }
-    public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
-    public enum XlCellType { xlCellTypeConstants = 2, xlCellTypeBlanks = 4, xlCellTypeFormulas = -4123, xlCellTypeAllValidation = -4174 }
-    public enum XlSpecialCellsValue { xlNumbers = 1, xlTextValues = 2, xlLogical = 4, xlErrors = 16 }
-    public enum XlFormatConditionType { xlCellValue = 1, xlExpression = 2 }
-    public enum XlFormatConditionOperator { xlBetween = 1, xlNotBetween = 2, xlEqual = 3 }
+    public enum XlCalculation { xlCalculationAutomatic = -4105, xlCalculationManual = -4135 }
+    public enum XlMousePointer { xlDefault = -4143, xlWait = 2 }
+    public enum XlReferenceStyle { xlA1 = 1 }
+    public enum XlCellType { xlCellTypeConstants = 2, xlCellTypeBlanks = 4, xlCellTypeAllValidation = -4174 }
+    public enum XlSpecialCellsValue { xlNumbers = 1, xlTextValues = 2 }
+    public enum XlFormatConditionType { xlExpression = 2 }
+    public enum XlFormatConditionOperator { xlEqual = 3 }
     public enum XlPasteType
     {
         xlPasteAll = -4104, xlPasteValues = -4163, xlPasteFormulas = -4123, xlPasteFormats = -4122, xlPasteComments = -4144,

@@ -30,7 +30,6 @@ namespace Microsoft.Office.Interop.Excel
         public bool StopIfTrue { get; set; } = true;
         public Range AppliesTo { get; }
         public Interior Interior { get; } = new Interior();
-        public int Priority => _sheet.FormatRules.IndexOf(this) + 1;
 
         public void SetFirstPriority()
         {
@@ -54,18 +53,11 @@ namespace Microsoft.Office.Interop.Excel
         [System.Runtime.CompilerServices.IndexerName("_Default")]
         public dynamic this[object Index] => Items[Convert.ToInt32(Index) - 1];
 
-        public dynamic Item(object Index) => this[Index];
-
         public dynamic Add(XlFormatConditionType Type, object Operator = null, object Formula1 = null, object Formula2 = null)
         {
             var rule = new FormatCondition(_range.Worksheet, _range, Type, Formula1);
             _range.Worksheet.FormatRules.Add(rule);
             return rule;
-        }
-
-        public void Delete()
-        {
-            foreach (var rule in Items) rule.Delete();
         }
 
         public IEnumerator GetEnumerator() => Items.GetEnumerator();

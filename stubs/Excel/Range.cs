@@ -33,8 +33,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Worksheet Worksheet { get; }
         public Application Application => Worksheet.Application;
-        public dynamic Parent => Worksheet;
-
         /// <summary>Address, Address[RowAbsolute, ColumnAbsolute, ReferenceStyle, External, RelativeTo].</summary>
         public AddressString Address { get; }
 
@@ -151,18 +149,12 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic get_Value(object RangeValueDataType = null) => Read(c => Values.ToExcel(c.Value, false));
 
-        public void set_Value(object RangeValueDataType, object value) => Write(value);
-
         public dynamic Text => Read(c => c.GetFormattedString());
-
-        public bool HasFormula => XLCells().All(c => c.HasFormula);
 
         public void Calculate()
         {
             lock (Application.Sync) Worksheet.Workbook.XL.RecalculateAllFormulas();
         }
-
-        public void Clear() => Write(null);
 
         // ---- merge, select ----
 
@@ -178,8 +170,6 @@ namespace Microsoft.Office.Interop.Excel
                 return new Range(Worksheet, new List<Area> { new Area(a.FirstAddress.RowNumber, a.FirstAddress.ColumnNumber, a.LastAddress.RowNumber, a.LastAddress.ColumnNumber) });
             }
         }
-
-        public void Merge(object Across = null) => Worksheet.XL.Range(Address[false, false]).Merge();
 
         public dynamic Select()
         {
@@ -302,7 +292,6 @@ namespace Microsoft.Office.Interop.Excel
         public int Count => _range.AreaList.Count;
         [System.Runtime.CompilerServices.IndexerName("_Default")]
         public Range this[int Index] => new Range(_range.Worksheet, new List<Area> { _range.AreaList[Index - 1] });
-        public Range Item(int Index) => this[Index];
         public IEnumerator GetEnumerator() => Enumerable.Range(1, Count).Select(i => this[i]).GetEnumerator();
     }
 
@@ -318,9 +307,7 @@ namespace Microsoft.Office.Interop.Excel
             get
             {
                 bool rowAbs = !(RowAbsolute is bool r) || r, colAbs = !(ColumnAbsolute is bool c) || c;
-                string text = string.Join(",", _range.AreaList.Select(a => ReferenceStyle == XlReferenceStyle.xlR1C1
-                    ? $"R{a.Row1}C{a.Col1}" + (a.Rows * a.Cols > 1 ? $":R{a.Row2}C{a.Col2}" : "")
-                    : A1.Format(a, rowAbs, colAbs)));
+                string text = string.Join(",", _range.AreaList.Select(a => A1.Format(a, rowAbs, colAbs)));
                 if (External is bool e && e)
                     text = A1.QuoteSheet("[" + _range.Worksheet.Workbook.Name + "]" + _range.Worksheet.Name) + "!" + text;
                 return text;

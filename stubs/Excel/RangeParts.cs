@@ -51,16 +51,13 @@ namespace Microsoft.Office.Interop.Excel
         {
             switch (type)
             {
-                case XlCellType.xlCellTypeFormulas: return cell.HasFormula;
                 case XlCellType.xlCellTypeBlanks: return !cell.HasFormula && cell.Value.IsBlank;
                 case XlCellType.xlCellTypeAllValidation: return cell.HasDataValidation;
                 case XlCellType.xlCellTypeConstants:
                     if (cell.HasFormula || cell.Value.IsBlank) return false;
                     if (!(value is XlSpecialCellsValue kind)) return true;
                     return (kind.HasFlag(XlSpecialCellsValue.xlNumbers) && (cell.Value.IsNumber || cell.Value.IsDateTime || cell.Value.IsTimeSpan))
-                        || (kind.HasFlag(XlSpecialCellsValue.xlTextValues) && cell.Value.IsText)
-                        || (kind.HasFlag(XlSpecialCellsValue.xlLogical) && cell.Value.IsBoolean)
-                        || (kind.HasFlag(XlSpecialCellsValue.xlErrors) && cell.Value.IsError);
+                        || (kind.HasFlag(XlSpecialCellsValue.xlTextValues) && cell.Value.IsText);
             }
             return false;
         }

@@ -80,15 +80,12 @@ namespace Microsoft.Office.Interop.Excel
         public string Name => _name;
         /// <summary>The path of the saved file; the bare name for a workbook never saved.</summary>
         public string FullName => _fullName ?? _name;
-        public string Path => _fullName == null ? "" : System.IO.Path.GetDirectoryName(_fullName);
         public Sheets Worksheets { get; }
         public Sheets Sheets => Worksheets;
-        public dynamic ActiveSheet => _activeSheet;
         public Names Names => new Names(this, XL.DefinedNames);
 
         /// <summary>Names whose reference ClosedXML cannot parse (into other books): kept by the stand-in, not saved.</summary>
         internal readonly List<Name> OtherNames = new List<Name>();
-        public bool Saved { get; set; } = true;
 
         public void Activate()
         {
@@ -105,7 +102,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (_fullName == null) throw A1.Error();
             lock (Application.Sync) XL.Save();
-            Saved = true;
         }
 
         public void SaveAs(object Filename)
@@ -114,7 +110,6 @@ namespace Microsoft.Office.Interop.Excel
             lock (Application.Sync) XL.SaveAs(full);
             _fullName = full;
             _name = System.IO.Path.GetFileName(full);
-            Saved = true;
         }
 
         public void Close(object SaveChanges = null)
@@ -154,13 +149,6 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Worksheet Find(string name) =>
             Items.FirstOrDefault(s => string.Equals(s.Name, name, StringComparison.OrdinalIgnoreCase));
-
-        public Worksheet Add()
-        {
-            var sheet = new Worksheet(_wb, _wb.XL.AddWorksheet());
-            Items.Add(sheet);
-            return sheet;
-        }
     }
 
     public class Names : IEnumerable
@@ -236,13 +224,12 @@ namespace Microsoft.Office.Interop.Excel
         internal Window(Workbook wb) { _wb = wb; }
 
         public int Hwnd => _wb.GetHashCode();
-        public Application Application => _wb.Application;
 
         public dynamic Selection
         {
             get
             {
-                var sheet = (Worksheet)_wb.ActiveSheet;
+                var sheet = _wb.ActiveSheetObject;
                 if (_selection == null || _selection.Worksheet != sheet)
                     Select(sheet.Range["A1"], null);
                 return _selection;
@@ -255,7 +242,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>The cells on the screen: the first 30 rows and 15 columns of the sheet.</summary>
-        public Range VisibleRange => ((Worksheet)_wb.ActiveSheet).Range["A1:O30"];
+        public Range VisibleRange => _wb.ActiveSheetObject.Range["A1:O30"];
 
         public void Activate() => _wb.Activate();
 

@@ -43,7 +43,6 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public bool ProtectContents => XL.IsProtected;
-        public void Protect(object Password = null) => XL.Protect(Password as string);
         public void Unprotect(object Password = null) => XL.Unprotect(Password as string);
 
         /// <summary>Worksheet.Range[Cell1, Cell2].</summary>
@@ -73,8 +72,6 @@ namespace Microsoft.Office.Interop.Excel
         {
             Workbook.SetActiveSheet(this);
         }
-
-        public void Select(object Replace = null) => Activate();
 
         internal IXLCell CellAt(int row, int col) => XL.Cell(row, col);
 

@@ -43,7 +43,6 @@ namespace Microsoft.Office.Interop.Excel
     {
         private readonly Worksheet _sheet;
         internal ListObjects(Worksheet sheet) { _sheet = sheet; }
-        public int Count => _sheet.XL.Tables.Count();
         public IEnumerator GetEnumerator() => _sheet.XL.Tables.Select(t => new ListObject(_sheet, t)).ToList().GetEnumerator();
     }
 
@@ -57,7 +56,6 @@ namespace Microsoft.Office.Interop.Excel
     public class QueryTables : IEnumerable
     {
         internal readonly List<QueryTable> Items = new List<QueryTable>();
-        public int Count => Items.Count;
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
     }
 }
