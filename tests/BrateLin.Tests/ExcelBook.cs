@@ -27,6 +27,7 @@ namespace BrateLin.Tests
             ExcelDnaUtil.Application = App;
             CalculationManager.ExApp = App;
             MacrosLib.ExApp = App;
+            SettingsManager.ResetAllSettings(); // каждый прогон начинается с настроек по умолчанию
         }
 
         public static string Save(Action<XLWorkbook> fill)
