@@ -32,8 +32,6 @@ namespace BrateLin.Forms
             panel.Controls.Add(stopButton);
         }
 
-        public string ProgressText => _label.Text;
-
         public void UpdateProgress(int done, int total, int found)
         {
             _progressBar.Maximum = total > 0 ? total : 1;
