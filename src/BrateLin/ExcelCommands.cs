@@ -754,7 +754,10 @@ namespace BrateLin
                     }
                     ;
                 }
-                MacrosLib.FindExternalLinks(differSheet);
+                foreach (string book in MacrosLib.FindExternalLinks(differSheet))
+                {
+                    form.ListLinks.Add(new FormulaNode(FormulaNode.NodeTypeEnum.String, System.IO.Path.GetFileName(book)));
+                }
                 foreach (dynamic obj in differSheet.ChartObjects())
                 {
                     var chart = obj.Chart;

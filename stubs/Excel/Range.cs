@@ -131,7 +131,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public dynamic FormulaR1C1
         {
-            get => Read(c => c.HasFormula ? "=" + c.FormulaR1C1 : FormulaOf(c));
+            get => Read(c => c.HasFormula ? "=" + Worksheet.Workbook.ByBookName(c.FormulaR1C1) : FormulaOf(c));
             set => Write(value, true);
         }
 
@@ -193,9 +193,9 @@ namespace Microsoft.Office.Interop.Excel
 
         // ---- helpers ----
 
-        private static string FormulaOf(IXLCell c)
+        private string FormulaOf(IXLCell c)
         {
-            if (c.HasFormula) return "=" + c.FormulaA1;
+            if (c.HasFormula) return "=" + Worksheet.Workbook.ByBookName(c.FormulaA1);
             var v = c.Value;
             switch (v.Type)
             {

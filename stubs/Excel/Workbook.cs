@@ -69,6 +69,7 @@ namespace Microsoft.Office.Interop.Excel
             Worksheets = new Sheets(this);
             Window = new Window(this);
             _activeSheet = Worksheets.Items.FirstOrDefault(s => s.XL.TabActive) ?? Worksheets.Items.FirstOrDefault();
+            if (fullName != null) Opened();
         }
 
         internal XLWorkbook XL { get; }
@@ -123,7 +124,7 @@ namespace Microsoft.Office.Interop.Excel
 
         internal DefinedName FindName(string name)
         {
-            return XL.DefinedNames.TryGetValue(name, out var n) ? new DefinedName(n) : null;
+            return XL.DefinedNames.TryGetValue(name, out var n) ? new DefinedName(n, this) : null;
         }
     }
 
@@ -157,7 +158,7 @@ namespace Microsoft.Office.Interop.Excel
         private readonly IXLDefinedNames _names;
         internal Names(Workbook wb, IXLDefinedNames names) { _wb = wb; _names = names; }
 
-        private List<Name> Items => _names.ToList().Select(n => (Name)new DefinedName(n)).Concat(_wb.OtherNames).ToList();
+        private List<Name> Items => _names.ToList().Select(n => (Name)new DefinedName(n, _wb)).Concat(_wb.OtherNames).ToList();
         public int Count => Items.Count;
         public IEnumerator GetEnumerator() => Items.GetEnumerator();
 
@@ -166,7 +167,7 @@ namespace Microsoft.Office.Interop.Excel
             string text = Convert.ToString(RefersTo).TrimStart('=');
             try
             {
-                return new DefinedName(_names.Add(Name, text));
+                return new DefinedName(_names.Add(Name, text), _wb);
             }
             catch (ClosedXML.Parser.ParsingException)
             {
@@ -200,12 +201,13 @@ namespace Microsoft.Office.Interop.Excel
     internal sealed class DefinedName : Name
     {
         private readonly IXLDefinedName _xl;
-        internal DefinedName(IXLDefinedName xl) { _xl = xl; }
+        private readonly Workbook _wb;
+        internal DefinedName(IXLDefinedName xl, Workbook wb) { _xl = xl; _wb = wb; }
 
         public string Name => _xl.Name;
         public dynamic RefersTo
         {
-            get => "=" + _xl.RefersTo;
+            get => "=" + _wb.ByBookName(_xl.RefersTo);
             set => _xl.RefersTo = Convert.ToString(value).TrimStart('=');
         }
         public bool Visible

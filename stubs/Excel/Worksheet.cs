@@ -76,7 +76,7 @@ namespace Microsoft.Office.Interop.Excel
         internal IXLCell CellAt(int row, int col) => XL.Cell(row, col);
 
         internal DefinedName FindName(string name) =>
-            XL.DefinedNames.TryGetValue(name, out var n) ? new DefinedName(n) : null;
+            XL.DefinedNames.TryGetValue(name, out var n) ? new DefinedName(n, Workbook) : null;
 
         internal XRange Span(XRange a, XRange b)
         {

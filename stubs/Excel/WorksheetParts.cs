@@ -29,7 +29,7 @@ namespace Microsoft.Office.Interop.Excel
                 var sheet = part.Workbook.Descendants<DocumentFormat.OpenXml.Spreadsheet.Sheet>().FirstOrDefault(s => s.Name == Name);
                 var drawings = sheet == null ? null : ((WorksheetPart)part.GetPartById(sheet.Id)).DrawingsPart;
                 foreach (var chart in drawings?.ChartParts ?? Enumerable.Empty<ChartPart>())
-                    charts.Add(new ChartObject(chart.ChartSpace.Descendants().Where(e => e.LocalName == "ser").Select(SeriesFormula).ToList()));
+                    charts.Add(new ChartObject(chart.ChartSpace.Descendants().Where(e => e.LocalName == "ser").Select(SeriesFormula).Select(Workbook.ByBookName).ToList()));
             }
             return charts;
         }
