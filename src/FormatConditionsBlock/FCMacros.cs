@@ -21,6 +21,7 @@ namespace BrateLin
         {
             if (ExApp.Selection is Excel.Range selection)
             {
+                ExcelCellFormatConverter.Instance.ReInit(); // формат из текущих настроек: после сброса или загрузки конфигурации
                 selection.NumberFormat = ExcelCellFormatConverter.Instance.NumberFormat;
             }
         }

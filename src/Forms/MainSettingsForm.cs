@@ -10,6 +10,7 @@ namespace BrateLin.Forms
     {
         #region FormFields
         private SettingsShortCutControl shortCutControlWpf;
+        private SettingsColorControl colorControlWpf;
 
         #region Controls
         private System.ComponentModel.IContainer components = null;
@@ -20,6 +21,7 @@ namespace BrateLin.Forms
         private System.Windows.Forms.TableLayoutPanel updateTabTableLayout;
         private System.Windows.Forms.TableLayoutPanel updateButtonsTableLayout;
         private System.Windows.Forms.Integration.ElementHost shortcutsElementHost;
+        private System.Windows.Forms.Integration.ElementHost colorElementHost;
         private System.Windows.Forms.Button resetButton;
         private System.Windows.Forms.Button acceptButton;
         private System.Windows.Forms.TabControl tabControl1;
@@ -47,6 +49,10 @@ namespace BrateLin.Forms
             this.shortCutControlWpf = new SettingsShortCutControl(this);
             this.shortcutsElementHost.Child = this.shortCutControlWpf;
             this.shortcutsElementHost.Child.PreviewKeyUp += this.WpfElement_PreviewKeyUp;
+
+            this.colorControlWpf = new SettingsColorControl(this);
+            this.colorElementHost.Child = this.colorControlWpf;
+            this.colorElementHost.Child.PreviewKeyUp += this.WpfElement_PreviewKeyUp;
 
             string version = SettingsManager.Version.Split('+')[0] ?? "0.0.0.0";
             this.currentVersionLabel.Text = $"Текущая версия надстройки: {version}";
@@ -102,6 +108,7 @@ namespace BrateLin.Forms
                 return;
             }
 
+            this.colorControlWpf.ApplyButton_Click();
             SettingsManager.SaveSettings();
 
             if (System.Windows.MessageBox.Show("Настройки успешно сохранены!", "Информация", System.Windows.MessageBoxButton.OK) == System.Windows.MessageBoxResult.OK)
@@ -115,6 +122,8 @@ namespace BrateLin.Forms
             switch (this.tabControl1.SelectedIndex)
             {
                 case 0:
+                    this.colorControlWpf.ResetButton_Click();
+                    SettingsManager.SaveSettings();
                     if (System.Windows.MessageBox.Show("Основные настройки были сброшены к значениям по умолчанию!", "Информация", System.Windows.MessageBoxButton.OK) == System.Windows.MessageBoxResult.OK)
                     {
                         this.Close();
@@ -321,6 +330,7 @@ namespace BrateLin.Forms
             this.linkLabel1 = new System.Windows.Forms.LinkLabel();
             this.ShortCutsTabPage = new System.Windows.Forms.TabPage();
             this.shortcutsElementHost = new System.Windows.Forms.Integration.ElementHost();
+            this.colorElementHost = new System.Windows.Forms.Integration.ElementHost();
             this.UpdateTabPage = new System.Windows.Forms.TabPage();
             this.updateTabTableLayout = new System.Windows.Forms.TableLayoutPanel();
             this.currentVersionLabel = new System.Windows.Forms.Label();
@@ -451,11 +461,14 @@ namespace BrateLin.Forms
             this.mainSettingsTableLayout.Controls.Add(this.resetAllButton, 0, 0);
             this.mainSettingsTableLayout.Controls.Add(this.configTableLayout, 0, 1);
             this.mainSettingsTableLayout.Controls.Add(this.linkLabel1, 0, 2);
+            this.mainSettingsTableLayout.Controls.Add(this.colorElementHost, 0, 3);
+            this.mainSettingsTableLayout.AutoScroll = true;
             this.mainSettingsTableLayout.Dock = System.Windows.Forms.DockStyle.Fill;
             this.mainSettingsTableLayout.Location = new System.Drawing.Point(0, 0);
             this.mainSettingsTableLayout.Margin = new System.Windows.Forms.Padding(5);
             this.mainSettingsTableLayout.Name = "mainSettingsTableLayout";
-            this.mainSettingsTableLayout.RowCount = 3;
+            this.mainSettingsTableLayout.RowCount = 4;
+            this.mainSettingsTableLayout.RowStyles.Add(new System.Windows.Forms.RowStyle());
             this.mainSettingsTableLayout.RowStyles.Add(new System.Windows.Forms.RowStyle());
             this.mainSettingsTableLayout.RowStyles.Add(new System.Windows.Forms.RowStyle());
             this.mainSettingsTableLayout.RowStyles.Add(new System.Windows.Forms.RowStyle());
@@ -540,6 +553,16 @@ namespace BrateLin.Forms
             this.linkLabel1.TabStop = true;
             this.linkLabel1.Text = "linkLabel1";
             this.linkLabel1.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            // 
+            // colorElementHost
+            // 
+            this.colorElementHost.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.colorElementHost.Location = new System.Drawing.Point(3, 213);
+            this.colorElementHost.Name = "colorElementHost";
+            this.colorElementHost.Size = new System.Drawing.Size(548, 370);
+            this.colorElementHost.TabIndex = 5;
+            this.colorElementHost.Text = "colorElementHost";
+            this.colorElementHost.Child = null;
             // 
             // ShortCutsTabPage
             // 

@@ -53,6 +53,9 @@ namespace BrateLin.Tests
             ExcelBook.App.Range["A1:B2"].Select();
 
             MacrosLib.FormatMacro();
+            SettingsManager.ResetAllSettings();
+            ExcelBook.App.Range["C3"].Select();
+            MacrosLib.FormatMacro();
 
             string saved = System.IO.Path.ChangeExtension(book.FullName, ".out.xlsx");
             book.SaveAs(saved);
@@ -60,7 +63,7 @@ namespace BrateLin.Tests
             {
                 Assert.Equal("#,##0.0", reread.Worksheet("Лист1").Cell("A1").Style.NumberFormat.Format);
                 Assert.Equal("#,##0.0", reread.Worksheet("Лист1").Cell("B2").Style.NumberFormat.Format);
-                Assert.NotEqual("#,##0.0", reread.Worksheet("Лист1").Cell("C3").Style.NumberFormat.Format);
+                Assert.Equal("General", reread.Worksheet("Лист1").Cell("C3").Style.NumberFormat.Format);
             }
         }
 

@@ -1,3 +1,4 @@
+using BrateLin.Controls;
 using BrateLin.Controls.MacrosSettingsControls;
 using BrateLin.Entities.FormatConditionsBlock.MacrosSection;
 using BrateLin.Entities.FormatConditionsBlock.MacrosSection.Format;
@@ -35,11 +36,13 @@ namespace BrateLin.Forms
 		private AxesMacroSettings _axesMacroWpf;
 		private GroupBox _fillGroupBox, _axesGroupBox;
 
+		private SettingsHighlightingCellsControl _highlightingCellsWpf;
+
 		private IContainer components;
 		private TabControl tabControl1;
 		private Button AcceptButton;
 		private Button ResetButton;
-		private TabPage FormatTabPage, PasteTabPage, FillAndAxesTabPage;
+		private TabPage FormatTabPage, PasteTabPage, FillAndAxesTabPage, HighlightingTabPage;
 
 		public MacrosSettingsForm()
 		{
@@ -77,6 +80,7 @@ namespace BrateLin.Forms
 			InitFormatPage();
 			InitPastePage();
 			InitFillAndAxesPage();
+			InitHighlightingPage();
 		}
 
 		private void InitFormatPage()
@@ -808,12 +812,26 @@ namespace BrateLin.Forms
 			FillAndAxesTabPage.Controls.Add(mainPanel);
 		}
 
+		private void InitHighlightingPage()
+		{
+			_highlightingCellsWpf = new SettingsHighlightingCellsControl(this);
+			var wpfHost = new ElementHost
+			{
+				Dock = DockStyle.Top,
+				Height = 760, // 11 цветов и флажок: вкладка прокручивается
+				Child = _highlightingCellsWpf,
+			};
+			wpfHost.Child.PreviewKeyUp += WpfElement_PreviewKeyUp;
+			HighlightingTabPage.Controls.Add(wpfHost);
+		}
+
 		private void ResetButton_Click(object sender, EventArgs e)
 		{
 			_formatMacroWpf.ResetButton_Click();
 			_pasteMacroWpf.ResetButton_Click();
 			_fillMacroWpf.ResetButton_Click();
 			_axesMacroWpf.ResetButton_Click();
+			_highlightingCellsWpf.ResetButton_Click();
 			SettingsManager.SaveSettings();
 
 			if(System.Windows.MessageBox.Show("Настройки сброшены к значениям по умолчанию.", "Информация", System.Windows.MessageBoxButton.OK) == System.Windows.MessageBoxResult.OK)
@@ -825,6 +843,7 @@ namespace BrateLin.Forms
 			_pasteMacroWpf.ApplyButton_Click();
 			_fillMacroWpf.ApplyButton_Click();
 			_axesMacroWpf.ApplyButton_Click();
+			_highlightingCellsWpf.ApplyButton_Click();
 			SettingsManager.SaveSettings();
 
 			if (System.Windows.MessageBox.Show("Настройки применены!", "Информация", System.Windows.MessageBoxButton.OK) == System.Windows.MessageBoxResult.OK)
@@ -860,6 +879,7 @@ namespace BrateLin.Forms
 			this.FormatTabPage = new System.Windows.Forms.TabPage();
 			this.PasteTabPage = new System.Windows.Forms.TabPage();
 			this.FillAndAxesTabPage = new System.Windows.Forms.TabPage();
+			this.HighlightingTabPage = new System.Windows.Forms.TabPage();
 			this.AcceptButton = new System.Windows.Forms.Button();
 			this.ResetButton = new System.Windows.Forms.Button();
 			this.tabControl1.SuspendLayout();
@@ -867,6 +887,7 @@ namespace BrateLin.Forms
 			this.tabControl1.Controls.Add(this.FormatTabPage);
 			this.tabControl1.Controls.Add(this.PasteTabPage);
 			this.tabControl1.Controls.Add(this.FillAndAxesTabPage);
+			this.tabControl1.Controls.Add(this.HighlightingTabPage);
 			this.tabControl1.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.tabControl1.Location = new System.Drawing.Point(0, 0);
 			this.tabControl1.Margin = new System.Windows.Forms.Padding(0);
@@ -899,6 +920,15 @@ namespace BrateLin.Forms
 			this.FillAndAxesTabPage.TabIndex = 2;
 			this.FillAndAxesTabPage.Text = "Заливка / Оси";
 			this.FillAndAxesTabPage.UseVisualStyleBackColor = true;
+			this.HighlightingTabPage.AutoScroll = true;
+			this.HighlightingTabPage.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+			this.HighlightingTabPage.Location = new System.Drawing.Point(8, 44);
+			this.HighlightingTabPage.Margin = new System.Windows.Forms.Padding(5);
+			this.HighlightingTabPage.Name = "HighlightingTabPage";
+			this.HighlightingTabPage.Size = new System.Drawing.Size(694, 591);
+			this.HighlightingTabPage.TabIndex = 4;
+			this.HighlightingTabPage.Text = "Подсветка";
+			this.HighlightingTabPage.UseVisualStyleBackColor = true;
 			this.AcceptButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			this.AcceptButton.AutoSize = true;
 			this.AcceptButton.Location = new System.Drawing.Point(501, 586);
