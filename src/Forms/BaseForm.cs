@@ -110,7 +110,7 @@ namespace BrateLin.Forms
         }
 
         /// <summary>
-        /// Окно-диалог по размеру содержимого: элементы идут сверху вниз в возвращаемой панели
+        /// Окно-диалог по размеру содержимого: элементы идут сверху вниз в возвращаемой панели, одним столбцом
         /// </summary>
         protected FlowLayoutPanel DialogLayout()
         {
@@ -118,7 +118,7 @@ namespace BrateLin.Forms
             MaximizeBox = MinimizeBox = false;
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(16) };
+            var panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(16) };
             Controls.Add(panel);
             return panel;
         }

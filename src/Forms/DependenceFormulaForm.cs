@@ -38,19 +38,22 @@ namespace BrateLin.Forms
             Controls.Add(new ElementHost { Dock = DockStyle.Fill, Child = _wpf });
 
             Activated += (s, e) => _wpf.Window_Activated();
-            KeyDown += (s, e) =>
-            {
-                if (e.KeyCode == Keys.Escape)
-                    Close();
-                else if (e.KeyCode == Keys.F5)
-                    ExcelCommands.UpdateDependTree(_excelController, RootLocation);
-            };
+            _wpf.PreviewKeyUp += (s, e) => OnKey((Keys)System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key)); // фокус в дереве WPF
+            KeyDown += (s, e) => OnKey(e.KeyCode);
             FormClosing += (s, e) =>
             {
                 _wpf.Window_Closing();
                 FormManager.Remove(this, _primalParent);
                 ActivateExcelWindow();
             };
+        }
+
+        private void OnKey(Keys key)
+        {
+            if (key == Keys.Escape)
+                Close();
+            else if (key == Keys.F5)
+                ExcelCommands.UpdateDependTree(_excelController, RootLocation);
         }
 
         public new void Show()

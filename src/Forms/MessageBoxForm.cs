@@ -50,6 +50,9 @@ namespace BrateLin.Forms
             ScreenLocation(0, 0, 0, 0);
 
             var panel = (FlowLayoutPanel)Controls[0];
+            panel.Controls.Remove(_label); // длинное сообщение (стек вызовов) прокручивается, поля под ним видны
+            _label.Location = Point.Empty;
+            panel.Controls.Add(new Panel { AutoScroll = true, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, MinimumSize = new Size(540, 0), MaximumSize = new Size(540, 300), Controls = { _label } });
             _contactTextBox = new TextBox { Width = 520, Text = contact };
             _commentTextBox = new TextBox { Width = 520, Height = 60, Multiline = true, Text = comment };
             _screenshotCheckBox = new CheckBox { Text = "Приложить снимок экрана", AutoSize = true };
