@@ -15,7 +15,7 @@ namespace Microsoft.Office.Interop.Excel
     public partial class Workbook
     {
         private static readonly Regex BookRx = new Regex(@"\[([^\[\]]+\.xl\w*)\]|([^\[\]'""=!(),;:+\-*/&^<> ]+\.xl\w*)!", RegexOptions.IgnoreCase);
-        private static readonly Regex IndexRx = new Regex("\"[^\"]*\"|(?<![\\w.\\[\\]])\\[(\\d+)\\](!?)");
+        private static readonly Regex IndexRx = new Regex(@"""[^""]*""|(?<![\w.\[\]])\[(\d+)\](!?)");
         private string[] _externalBooks = new string[0];
 
         /// <summary>As Excel opens a book: reads the books of its external links and calculates the formulas anew;
@@ -26,8 +26,9 @@ namespace Microsoft.Office.Interop.Excel
             {
                 var part = document.WorkbookPart;
                 _externalBooks = (part.Workbook.ExternalReferences?.Elements<ExternalReference>() ?? Enumerable.Empty<ExternalReference>())
-                    .Select(r => (part.GetPartById(r.Id) as ExternalWorkbookPart)?.ExternalLink?.GetFirstChild<ExternalBook>()?.Id?.Value is string id
-                        ? part.GetPartById(r.Id).GetExternalRelationship(id).Uri.OriginalString : null)
+                    .Select(r => part.GetPartById(r.Id))
+                    .Select(link => (link as ExternalWorkbookPart)?.ExternalLink?.GetFirstChild<ExternalBook>()?.Id?.Value is string id
+                        ? link.GetExternalRelationship(id).Uri.OriginalString : null)
                     .Select(target => target == null ? null : System.IO.Path.GetFileName(Uri.UnescapeDataString(target).Replace('\\', '/')))
                     .ToArray();
             }
