@@ -179,7 +179,7 @@ namespace BrateLin.Controls
                 }
                 catch
                 {
-                    return;
+                    continue;
                 }
 
                 if (range.Worksheet != _exApp.ActiveSheet)
@@ -187,11 +187,11 @@ namespace BrateLin.Controls
                     range.Worksheet.Activate();
                 }
 
-                combineRangeSelect = combineRangeSelect == null ? range : _exApp.Union(combineRangeSelect, range);
+                combineRangeSelect = combineRangeSelect == null || combineRangeSelect.Worksheet != range.Worksheet ? range : _exApp.Union(combineRangeSelect, range);
 
                 if (_rootLocation is null || _rootLocation != node.Location)
                 {
-                    combineRangeColor = combineRangeColor == null ? range : _exApp.Union(combineRangeColor, range);
+                    combineRangeColor = combineRangeColor == null || combineRangeColor.Worksheet != range.Worksheet ? range : _exApp.Union(combineRangeColor, range);
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace BrateLin.Controls
         {
             if (SettingsManager.HighlitingCellsSet && _rootLocation != null)
             {
-                var rangeRoot = _exApp.ActiveSheet.Range[_rootLocation];
+                var rangeRoot = _exApp.Range[_rootLocation.ExcelPathStyleLink];
 
                 _visibilityManager.MainVisibleCheck(rangeRoot.Worksheet);
 

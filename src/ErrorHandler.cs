@@ -21,7 +21,7 @@ namespace BrateLin.Support
         private static object UnhandledException(object exceptionObject)
         {
             ShowError(exceptionObject as Exception);
-            return true;
+            return ExcelError.ExcelErrorValue; // ячейка показывает #ЗНАЧ!, а не ИСТИНА
         }
 
         private static void UnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

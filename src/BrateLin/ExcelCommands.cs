@@ -59,6 +59,11 @@ namespace BrateLin
                         {
                             Settings._oldRTBText = formula;
                         }
+                        else
+                        {
+                            HighlightServices.ShowInfoForm("Ячейка не содержит формулы");
+                            return;
+                        }
                     }
                     else
                     {
@@ -125,6 +130,7 @@ namespace BrateLin
             }
             catch (Exception ex)
             {
+                HighlightServices.ShowInfoForm(ex.Message);
             }
         }
 
@@ -160,7 +166,7 @@ namespace BrateLin
             }
             catch (Exception ex)
             {
-
+                HighlightServices.ShowInfoForm(ex.Message);
             }
         }
 
@@ -215,8 +221,10 @@ namespace BrateLin
                             CloseProgressForm();
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        CloseProgressForm();
+                        HighlightServices.ShowInfoForm(ex.Message);
                     }
                 });
             }
@@ -303,13 +311,16 @@ namespace BrateLin
                         }
                         ((Range)finalActiveCell).Activate();
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        HighlightServices.ShowInfoForm(ex.Message);
                     }
                 });
             }
             catch (Exception ex)
             {
+                CloseProgressForm();
+                HighlightServices.ShowInfoForm(ex.Message);
             }
             finally { cts.Dispose(); }
         }
@@ -541,7 +552,6 @@ namespace BrateLin
                         {
                             editHelper = EditCellInsertionHelperService.RequestAction(ExApp);
                         }
-                        editHelper = EditCellInsertionHelperService.RequestAction(ExApp);
                     }
                     catch
                     {
@@ -843,6 +853,7 @@ namespace BrateLin
             }
             catch (Exception ex)
             {
+                HighlightServices.ShowInfoForm(ex.Message);
             }
         }
 

@@ -8,6 +8,12 @@ namespace ExcelDna.Integration
     public delegate void ExcelAction();
     public delegate object UnhandledExceptionHandler(object exceptionObject);
 
+    /// <summary>Ошибки листа, которые функция возвращает в ячейку (коды ошибок Excel).</summary>
+    public enum ExcelError : short
+    {
+        ExcelErrorValue = 15
+    }
+
     /// <summary>Excel-DNA вызывает AutoOpen при загрузке надстройки и AutoClose при выгрузке.</summary>
     public interface IExcelAddIn
     {

@@ -76,6 +76,14 @@ namespace BrateLin.Tests
             var message = Assert.IsType<MessageBoxForm>(Assert.Single(forms));
             Assert.Equal("Ячейка не содержит формулы", message.LabelText);
             message.Close();
+
+            Settings._oldRTBText = "=A1*10"; // формула прошлой ячейки не попадает в ячейку с константой
+            ExcelBook.App.Range["D4"].Value = true;
+            ExcelCommands.CallShortCutCreateInfluence();
+            Assert.Equal(true, (object)ExcelBook.App.Range["D4"].Value);
+            var second = Assert.IsType<MessageBoxForm>(Assert.Single(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>()));
+            Assert.Equal("Ячейка не содержит формулы", second.LabelText);
+            second.Close();
         }
 
         [Fact]

@@ -40,6 +40,11 @@ namespace BrateLin.Tests
             Assert.Equal(10, ExcelBook.App.KeyBindings.Values.Distinct().Count());
             foreach (string macro in ExcelBook.App.KeyBindings.Values)
                 Assert.NotNull(typeof(ExcelCommands).GetMethod(macro).GetCustomAttribute<ExcelCommandAttribute>());
+            using (var closer = new ModalCloser()) // ошибка функции листа: окно ошибки, в ячейке #ЗНАЧ!
+            {
+                Assert.Equal(ExcelError.ExcelErrorValue, ExcelIntegration.UnhandledExceptionHandler(new InvalidOperationException("сбой")));
+                Assert.Contains(closer.Seen, s => s.Contains("сбой"));
+            }
         }
 
         [Fact]

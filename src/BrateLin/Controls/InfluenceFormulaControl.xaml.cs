@@ -210,7 +210,7 @@ namespace BrateLin.Controls
                     }
                     catch
                     {
-                        return;
+                        continue;
                     }
                     Workbook anotherWorkbook = null;
                     if (rangeToSelect.Worksheet.Parent != null)
@@ -226,10 +226,11 @@ namespace BrateLin.Controls
                         rangeToSelect.Worksheet.Activate();
                     }
 
-                    combineRangeSelect = combineRangeSelect == null ? rangeToSelect : _exApp.Union(combineRangeSelect, rangeToSelect);
+                    // Объединяются только диапазоны одного листа: выделяется лист, активированный последним
+                    combineRangeSelect = combineRangeSelect == null || combineRangeSelect.Worksheet != rangeToSelect.Worksheet ? rangeToSelect : _exApp.Union(combineRangeSelect, rangeToSelect);
                     if (_rootLocation == null || !_rootLocation.Equals(node.Location))
                     {
-                        combineRangePaint = combineRangePaint == null ? rangeToSelect : _exApp.Union(combineRangePaint, rangeToSelect);
+                        combineRangePaint = combineRangePaint == null || combineRangePaint.Worksheet != rangeToSelect.Worksheet ? rangeToSelect : _exApp.Union(combineRangePaint, rangeToSelect);
                     }
                     else if (_rootLocation != null || _rootLocation.Equals(node.Location))
                     {

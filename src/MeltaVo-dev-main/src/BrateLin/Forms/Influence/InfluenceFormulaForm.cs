@@ -324,8 +324,8 @@ namespace BrateLin.Forms
                     System.Windows.MessageBoxButton.OKCancel,
                     System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.OK)
                 {
-                    _isAskedOpen.Add(node.Location.FileLocation);
                     _exApp.Workbooks.Open(fileName);
+                    _isAskedOpen.Add(node.Location.FileLocation);
                     return true;
                 }
                 else
@@ -334,8 +334,9 @@ namespace BrateLin.Forms
                     return false;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(this, ex.Message, "Открытие файла", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
         }
@@ -358,8 +359,9 @@ namespace BrateLin.Forms
                 _exApp.Workbooks.Open(fileName);
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(this, ex.Message, "Открытие файла", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
         }
