@@ -51,16 +51,16 @@ namespace Microsoft.Office.Interop.Excel
         public XlMousePointer Cursor { get; set; } = XlMousePointer.xlDefault;
         public string Version => "16.0";
 
-        /// <summary>Keys bound by OnKey: key text → macro name.</summary>
+        /// <summary>Keys bound by OnKey: key text → macro name ("" — the key does nothing).</summary>
         public Dictionary<string, string> KeyBindings { get; } = new Dictionary<string, string>();
 
+        /// <summary>Without a procedure the key gets back its normal Excel action.</summary>
         public void OnKey(string Key, object Procedure = null)
         {
-            string macro = Procedure as string;
-            if (string.IsNullOrEmpty(macro))
+            if (Procedure == null)
                 KeyBindings.Remove(Key);
             else
-                KeyBindings[Key] = macro;
+                KeyBindings[Key] = (string)Procedure;
         }
 
         /// <summary>Application.Range[Cell1, Cell2].</summary>

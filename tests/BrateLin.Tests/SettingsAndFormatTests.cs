@@ -100,7 +100,10 @@ namespace BrateLin.Tests
             Assert.Equal("division", SettingsManager.PasteOperation);
             Assert.Equal("^+q", SettingsManager.PasteMacroHotkey);
             Assert.Equal("CallShortCutPasteMacro", ExcelBook.App.KeyBindings["^+q"]);
+
+            SettingsManager.ForceAllStyles = SettingsManager.HideAllNamedRanges = SettingsManager.DeleteAllRangesWithExternalRefernces = true;
             SettingsManager.ResetAllSettings();
+            Assert.False(SettingsManager.ForceAllStyles || SettingsManager.HideAllNamedRanges || SettingsManager.DeleteAllRangesWithExternalRefernces);
         }
 
         [Fact]

@@ -412,6 +412,9 @@ namespace BrateLin.Forms
 		private void UpdateNegativeNumbersListBox()
 		{
 			int decimalPlaces = (int)_spinnerControl.Value;
+			// выбор пользователя, ещё не применённый, остаётся выбранным после перестройки списка
+			var selectedType = _negativeNumbersTypeListBox.SelectedItem is KeyValuePair<ExcelCellFormatHelper.NegativeNumbersType, string> pending
+				? pending.Key : SettingsManager.NegativeNumbersType;
 
 			var updatedDict = ExcellCellFormatExamples.NegativeNumbersTypeExamples
 				.ToDictionary(
@@ -428,7 +431,7 @@ namespace BrateLin.Forms
 			_negativeNumbersTypeListBox.DisplayMember = "Value";
 			_negativeNumbersTypeListBox.ValueMember = "Key";
 
-			int selectedIndex = updatedDict.Keys.ToList().IndexOf(SettingsManager.NegativeNumbersType);
+			int selectedIndex = updatedDict.Keys.ToList().IndexOf(selectedType);
 			if (selectedIndex >= 0)
             {
 				try

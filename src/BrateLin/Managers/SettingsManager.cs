@@ -538,6 +538,9 @@ namespace BrateLin.Managers
 
             RemoveLinksQueryTableSet = false;
             RemoveLinksPowerQuerySet = false;
+            ForceAllStyles = false;
+            HideAllNamedRanges = false;
+            DeleteAllRangesWithExternalRefernces = false;
 
             UpdateHighlightingCellsHotkey("^+%a");
             UpdateWeightAnalyzeHotkey("^+%d");
@@ -648,7 +651,7 @@ namespace BrateLin.Managers
         private static void ClearShortcut(string hotKey)
         {
             Microsoft.Office.Interop.Excel.Application app = (Microsoft.Office.Interop.Excel.Application)ExcelDnaUtil.Application;
-            app.OnKey(hotKey, "");
+            app.OnKey(hotKey); // без процедуры клавиша возвращает обычное действие Excel
         }
         private static void SetShortcut(string hotKey, string macroName)
         {

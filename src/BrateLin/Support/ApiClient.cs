@@ -54,8 +54,8 @@ namespace BrateLin.Support
         #region Errors
         private static async Task<(int StatusCode, string Response)> SendRequest(string path, System.Net.Http.HttpContent content, CancellationToken token = default)
         {
-            CancellationTokenSource timeoutToken = new CancellationTokenSource(TimeSpan.FromSeconds(_timeout));
-            CancellationTokenSource generalCts = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutToken.Token);
+            using CancellationTokenSource timeoutToken = new CancellationTokenSource(TimeSpan.FromSeconds(_timeout));
+            using CancellationTokenSource generalCts = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutToken.Token);
 
             try
             {
@@ -69,7 +69,7 @@ namespace BrateLin.Support
                 }
 
                 // ПРАВИЛЬНОЕ ИСПОЛЬЗОВАНИЕ - только путь, BaseAddress уже задан
-                System.Net.Http.HttpResponseMessage response = await HttpClient.PostAsync(path, content, generalCts.Token);
+                using System.Net.Http.HttpResponseMessage response = await HttpClient.PostAsync(path, content, generalCts.Token);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -176,12 +176,13 @@ namespace BrateLin.Support
             }
             catch (Exception)
             {
+                screenshots.ForEach(s => s.Dispose());
                 return false;
             }
 
             foreach (System.Drawing.Bitmap printScreen in screenshots)
             {
-                System.Net.Http.MultipartFormDataContent content = new System.Net.Http.MultipartFormDataContent();
+                using System.Net.Http.MultipartFormDataContent content = new System.Net.Http.MultipartFormDataContent();
 
                 // Добавляем JSON-часть
                 System.Net.Http.StringContent jsonContent = new System.Net.Http.StringContent(JsonConvert.SerializeObject(new { errorKey }), Encoding.UTF8, "application/json");
@@ -201,11 +202,13 @@ namespace BrateLin.Support
                     (int picStatusCode, string response) = await SendRequest("error/create_pic", content);
                     if (picStatusCode != 200)
                     {
+                        screenshots.ForEach(s => s.Dispose());
                         return false;
                     }
                 }
             }
 
+            screenshots.ForEach(s => s.Dispose());
             return true;
         }
         #endregion
@@ -312,11 +315,11 @@ namespace BrateLin.Support
 
         public static async Task<(string, string)> Update_GetVersionDescription()
         {
-            CancellationTokenSource timeoutToken = new CancellationTokenSource(TimeSpan.FromSeconds(_timeout));
+            using CancellationTokenSource timeoutToken = new CancellationTokenSource(TimeSpan.FromSeconds(_timeout));
             try
             {
                 // ПРАВИЛЬНОЕ ИСПОЛЬЗОВАНИЕ - только путь, BaseAddress уже задан
-                System.Net.Http.HttpResponseMessage response = await HttpClient.GetAsync("update/getVersionDescription", timeoutToken.Token);
+                using System.Net.Http.HttpResponseMessage response = await HttpClient.GetAsync("update/getVersionDescription", timeoutToken.Token);
 
                 if (response.IsSuccessStatusCode)
                 {

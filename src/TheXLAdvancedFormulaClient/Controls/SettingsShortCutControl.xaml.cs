@@ -26,7 +26,7 @@ namespace BrateLin.Controls
         public List<string> AdditionalKeys { get; set; } = new List<string>
         {
             "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N",
-            "O", "P", "Q", "R", "S", "T", "U", "W", "Y", "X", "Z", "F1", "F2", "F3", "F4", "F5", "F6", "F7", "F8", "F9", "F10", "F11", "F12"
+            "O", "P", "Q", "R", "S", "T", "U", "V", "W", "Y", "X", "Z", "F1", "F2", "F3", "F4", "F5", "F6", "F7", "F8", "F9", "F10", "F11", "F12"
         };
 
         private Dictionary<string, HashSet<string>> restrictedShortcuts = new Dictionary<string, HashSet<string>>

@@ -175,6 +175,7 @@ namespace BrateLin.Controls.MacrosSettingsControls
                 SettingsManager.NumberOfDecimalPlaces   = 2;
                 SettingsManager.SeparatorOfDigitsGroups = false;
                 SettingsManager.AllFormats              = "";
+                ExcelCellFormatConverter.Instance.ReInit();
             }
 
             public void SetNumberOfDecimalPlaces(int value)

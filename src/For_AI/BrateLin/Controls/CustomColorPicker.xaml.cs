@@ -154,6 +154,7 @@ namespace BrateLin.Controls
                 {
                     _noFill = value;
                     OnPropertyChanged(nameof(NoFill));
+                    UpdatePreviewFromRGB();
                 }
             }
         }
