@@ -120,7 +120,7 @@ namespace BrateLin
                 }
                 catch (Exception)
                 {
-                   
+                    throw; // неполный список зависимых не выдаётся за полный: ошибку покажет команда
                 }
                 finally
                 {
@@ -262,7 +262,7 @@ namespace BrateLin
                                 string[] parts = fullAddress.Split('!');
                                 string sheet = (parts.Length == 2 ? parts[0] : cellSheetName).Replace("'", "''");
                                 string address = parts.Length == 2 ? parts[1] : fullAddress;
-                                if(sheet == cellSheetName)
+                                if(sheet == cellSheetName.Replace("'", "''"))
                                 {
                                     var node = new CellNode
                                     {

@@ -84,7 +84,8 @@ namespace BrateLin.Entities
              var res = Result?.ToString() ?? string.Empty; 
              if(res != "<пусто>" && IsSub) //инверсия удобна для визуального неопытного пользователя, для внутренней логики есть isSub
                 if (res.Length > 0)
-                   res = ( double.Parse(res) * -1d).ToString();
+                   if (double.TryParse(res, out double number)) // ошибка или текст показываются как есть
+                      res = (number * -1d).ToString();
              return res;
           }
        }
@@ -101,6 +102,9 @@ namespace BrateLin.Entities
              Result = Result,
              Depth = Depth,
              Location = Location?.Clone(),
+             IsCalculated = IsCalculated,
+             IsErrorResult = IsErrorResult,
+             IsLinkedLocation = IsLinkedLocation,
              IsFilePath = IsFilePath,
              IsAskedOpen = IsAskedOpen,
              IsBold = IsBold,
@@ -115,6 +119,8 @@ namespace BrateLin.Entities
              Children = new ObservableCollection<FormulaNode>(
                 Children.Select(c => c.Copy())) 
           };
+          foreach (var child in formulaNode.Children)
+             child.Parent = formulaNode;
           
           return formulaNode;
        }

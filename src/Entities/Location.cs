@@ -168,7 +168,7 @@ namespace BrateLin.Entities
 
         private bool Equals(Location other)
         {
-            return WorksheetName == other.WorksheetName && CellsLink == other.CellsLink && Equals(FileLocation, other.FileLocation);
+            return WorkbookName == other.WorkbookName && WorksheetName == other.WorksheetName && CellsLink == other.CellsLink && Equals(FileLocation, other.FileLocation);
         }
 
         public override bool Equals(object obj)
@@ -182,6 +182,7 @@ namespace BrateLin.Entities
             unchecked
             {
                 var hashCode = FileLocation != null ? FileLocation.GetHashCode() : 0;
+                hashCode = (hashCode * 397) ^ (WorkbookName?.GetHashCode() ?? 0);
                 hashCode = (hashCode * 397) ^ WorksheetName.GetHashCode();
                 hashCode = (hashCode * 397) ^ CellsLink.GetHashCode();
                 return hashCode;

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using BrateLin.Entities;
 using System.Threading;
 using System.Windows.Forms;
 using BrateLin.Managers;
@@ -59,6 +61,26 @@ namespace BrateLin.Tests
 
             Assert.Equal(new[] { "'Лист2'!C2" }, Search("Лист1!A1").Where(n => n.Contains("Лист2")));
             Assert.Equal(XlSheetVisibility.xlSheetHidden, ((Worksheet)ExcelBook.App.ActiveWorkbook.Worksheets["Лист2"]).Visible);
+        }
+
+        [Fact]
+        public void FileSearchFindsEachDependentOnceByWholeAddressAndQuotedSheet()
+        {
+            var book = ExcelBook.Open(wb =>
+            {
+                var s = wb.AddWorksheet("Мои данные");
+                s.Cell("A1").Value = 1; s.Cell("A2").Value = 2; s.Cell("A10").Value = 3;
+                s.Cell("B1").FormulaA1 = "A1+A2"; s.Cell("B2").FormulaA1 = "A10*2"; s.Cell("B3").FormulaA1 = "SUM(A1:A3)";
+                var totals = wb.AddWorksheet("Итоги");
+                totals.Cell("C1").FormulaA1 = "'Мои данные'!A1*2"; totals.Cell("C2").FormulaA1 = "'Мои данные'!A10";
+            });
+            var cells = new System.Collections.ObjectModel.ObservableCollection<CellNode>();
+            int found = 0;
+
+            FileAnalysisCalculator.CheckDependencies(new List<string> { "A1", "A2" }, "Мои данные", book.Name, cells, 0, 2, ref found, CancellationToken.None);
+
+            Assert.Equal(new[] { "'Итоги'!C1", "B1", "B3" }, cells.Select(c => c.Name).OrderBy(n => n, System.StringComparer.Ordinal));
+            Assert.Equal(3, found);
         }
 
         [Fact]

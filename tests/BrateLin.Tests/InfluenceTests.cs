@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
+using BrateLin.Entities;
 using BrateLin.Entities.FormatConditionsBlock;
 using BrateLin.Forms;
 using BrateLin.Managers;
@@ -62,6 +63,44 @@ namespace BrateLin.Tests
             Assert.Equal("=ЕСЛИ(СУММ(A1:A3)>5,A1*10,\"small\")", text);
             Assert.Equal("ЕСЛИ", root.Children[0].ShortName);
             Assert.Equal("ИСТИНА", root.Children[0].Children[0].Result);
+
+            // короткое имя перед длинным, его содержащим, и строковая константа переводятся как целые слова
+            ExcelBook.App.Range["C1"].Formula = "=SUM(A1:A3)+SUMPRODUCT(A1:A3)&\"SUM\"";
+            ExcelBook.App.Range["C1"].Select();
+            (root, text) = await ExcelCommands.BuildInfluenceTree(ExcelBook.App, ExcelBook.App.ActiveCell);
+            Assert.Equal("=СУММ(A1:A3)+СУММПРОИЗВ(A1:A3)&\"SUM\"", text);
+            var product = root.Children[0].Children.SelectMany(c => c.Children.Prepend(c)).Single(n => n.ShortName == "СУММПРОИЗВ");
+            Assert.Equal("СУММПРОИЗВ(A1:A3)", text.Substring(product.StartIndex, product.Length));
+        }
+
+        [Fact]
+        public async Task LookedUpCellIsTheRowWithTheKey()
+        {
+            OpenFormulaBook();
+            var sheet = ExcelBook.App.ActiveWorkbook.Worksheets["Лист1"];
+            sheet.Range["E1:E3"].Value = new object[,] { { 500 }, { 1000 }, { 1500 } };
+            sheet.Range["F1:F3"].Value = new object[,] { { "a" }, { "b" }, { "c" } };
+            sheet.Range["G1"].Value = 1000;
+            sheet.Range["H1"].Formula = "=VLOOKUP(G1,E1:F3,2,FALSE)";
+            sheet.Range["H1"].Select();
+            SettingsManager.LocalFormulaLanguageSet = false;
+
+            var (root, _) = await ExcelCommands.BuildInfluenceTree(ExcelBook.App, ExcelBook.App.ActiveCell);
+
+            Assert.Equal("$F$2", root.Children.Single().Location.CellsLink);
+            SettingsManager.LocalFormulaLanguageSet = true;
+        }
+
+        [Fact]
+        public void SameCellOfAnotherWorkbookIsAnotherLocation()
+        {
+            OpenFormulaBook();
+            var first = Location.From(ExcelBook.App.Range["B1"], ExcelBook.App.ActiveWorkbook);
+            OpenFormulaBook();
+            var second = Location.From(ExcelBook.App.Range["B1"], ExcelBook.App.ActiveWorkbook);
+
+            Assert.NotEqual(first, second);
+            Assert.Equal(first, first.Clone());
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using BrateLin.Entities;
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -33,6 +35,27 @@ namespace BrateLin.Tests
             Assert.Equal(1, report.hiddenNamedRanges);
             Assert.Equal(new FileInfo(book.FullName).Length, report.fileSizeStats.FinalSize + report.fileSizeStats.OtherSize, 0);
             Assert.True(report.fileSizeStats.sizeDict[FileSizeEnum.StylesSize].Size > 0);
+        }
+
+        [Fact]
+        public void StylesWithoutTheOptionalStyleIdAndCountAreCounted()
+        {
+            string path = ExcelBook.Save(wb => wb.AddWorksheet("Лист1").Cell("A1").Value = 1);
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Update)) // так пишут книги другие программы
+            {
+                var entry = zip.GetEntry("xl/styles.xml");
+                string xml;
+                using (var reader = new StreamReader(entry.Open())) xml = reader.ReadToEnd();
+                entry.Delete();
+                xml = Regex.Replace(xml, @"(<(?:x:)?(?:xf [^>]*?|cellStyles)) (?:xfId|count)=""\d+""", "$1");
+                using (var writer = new StreamWriter(zip.CreateEntry("xl/styles.xml").Open())) writer.Write(xml);
+            }
+            ExcelBook.App.Workbooks.Open(path);
+
+            var report = FileAnalysisCalculator.CalculateAllValues(path);
+
+            Assert.Equal(1, report.stylesNodeCount);
+            Assert.Equal(1, report.usedStyles);
         }
 
         [Fact]

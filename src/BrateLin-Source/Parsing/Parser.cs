@@ -713,7 +713,7 @@ namespace BrateLin
 
 			for (int i = startIndex; i != endIndex + direction; i += direction)
 			{
-				if (CalculationManager.ExApp.ActiveWorkbook.Worksheets[i] is Worksheet sheet)
+				if (CalculationManager.ExApp.ActiveWorkbook.Sheets[i] is Worksheet sheet) // Index - место среди всех листов книги, с листами диаграмм
 					worksheets.Add(sheet);
 			}
 

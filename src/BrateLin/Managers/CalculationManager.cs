@@ -777,7 +777,7 @@ namespace BrateLin.Managers
         public static void ActivateWindow()
         {
             // Активируем окно, чтобы формула отображалась корректно при первом вставлении
-            if (ExApp.ActiveWindow != ExApp.ActiveWindow)
+            if (ExApp.ActiveWindow != null)
             {
                 ExApp.ActiveWindow.Activate();
             }
@@ -1095,7 +1095,7 @@ namespace BrateLin.Managers
             int col = 0, row = 0, rangeRows = 1, rangeCols = 1;
 
             // Проверяем, является ли исходная ячейка диапазоном или одной ячейкой
-            if (node.Children[0].Location.IsRange)
+            if (node.Children[0].Location?.IsRange == true)
             {
                 // Диапазон: сдвигаем диапазон в целом
                 var parts = cellLink.Split(':');
@@ -1125,7 +1125,7 @@ namespace BrateLin.Managers
             int newRow = row + rowOffset;
             int newCol = col + colOffset;
 
-            Location location = node.Children[0].Location.Clone();
+            Location location = (node.Children[0].Location ?? RootCell.Location).Clone(); // ссылка без листа - на листе формулы
 
             int newRows = 0;
             int newCols = 0;
@@ -1216,7 +1216,7 @@ namespace BrateLin.Managers
                 // Считываем номера строки, столбца и области (0 - вся строка/столбец)
                 for (int i = 0; i < indexes.Length; i++)
                 {
-                    FillValuesAndSomeLocationInternalAsync(children[i + 1]);
+                    await FillValuesAndSomeLocationInternalAsync(children[i + 1]);
                     if (children[i + 1].Result == null)
                     {
                         indexes[i] = Convert.ToUInt32(children[i + 1].ShortName);
@@ -1334,6 +1334,10 @@ namespace BrateLin.Managers
             {
                 rangeD = rangeC.Rows[(Convert.ToInt32(node.Result.ToString().Replace(" ", "")))];
             }
+            else
+            {
+                rangeD = rangeC; // одна ячейка
+            }
 
             index.CellsLink = rangeD.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
             return index;
@@ -1371,7 +1375,7 @@ namespace BrateLin.Managers
                 return null;
 
             // Ищем строку с искомым значением в первом столбце таблицы
-            int rowFromRange = 1;
+            int rowFromRange = 0;
             try
             {
                 object[,] firstColumn = index.Columns[1].Value2 as object[,];
@@ -1380,7 +1384,8 @@ namespace BrateLin.Managers
                 {
                     for (int i = 1; i <= firstColumn.GetLength(0); i++)
                     {
-                        if (firstColumn[i, 1]?.ToString() == lookupValue)
+                        // ключ дерева - число в виде "1 000"
+                        if (firstColumn[i, 1]?.ToString() == lookupValue || firstColumn[i, 1] is double number && FormatNumber(number) == lookupValue)
                         {
                             rowFromRange = i;
                             break;
@@ -1390,8 +1395,10 @@ namespace BrateLin.Managers
             }
             catch
             {
-                rowFromRange = 1;
+                rowFromRange = 0;
             }
+            if (rowFromRange == 0)
+                return null; // ключ не найден: ячейку не отмечаем
 
             Microsoft.Office.Interop.Excel.Range foundCell = index.Cells[rowFromRange, columnFromRange];
             indexLocation.CellsLink = foundCell.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
@@ -1432,7 +1439,7 @@ namespace BrateLin.Managers
             }
 
             // Ищем столбец с искомым значением в первой строке таблицы
-            int columnFromRange = 1;
+            int columnFromRange = 0;
             try
             {
                 object[,] firstRow = index.Rows[1].Value2 as object[,];
@@ -1441,7 +1448,8 @@ namespace BrateLin.Managers
                 {
                     for (int i = 1; i <= firstRow.GetLength(1); i++)
                     {
-                        if (firstRow[1, i]?.ToString() == lookupValue)
+                        // ключ дерева - число в виде "1 000"
+                        if (firstRow[1, i]?.ToString() == lookupValue || firstRow[1, i] is double number && FormatNumber(number) == lookupValue)
                         {
                             columnFromRange = i;
                             break;
@@ -1451,8 +1459,10 @@ namespace BrateLin.Managers
             }
             catch
             {
-                columnFromRange = 1;
+                columnFromRange = 0;
             }
+            if (columnFromRange == 0)
+                return null; // ключ не найден: ячейку не отмечаем
 
             Microsoft.Office.Interop.Excel.Range foundCell = index.Cells[rowFromRange, columnFromRange];
             indexLocation.CellsLink = foundCell.Address[Type.Missing, Type.Missing, XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
@@ -1652,7 +1662,7 @@ namespace BrateLin.Managers
             foreach (var child in node.Children)
             {
                 await FillValuesAndSomeLocationInternalAsync(child);
-                if (child.Result.ToString() == node.Result.ToString())
+                if (child.Result != null && child.Result.ToString() == node.Result?.ToString())
                 {
                     child.IsBold = true;
                     if (child.Location == null)
@@ -1691,7 +1701,7 @@ namespace BrateLin.Managers
                     }
                     else
                     {
-                        workbookName = ExApp.Workbooks[sheetData[0]].Name;
+                        workbookName = (GetOpenWorkbook(sheetData[0]) ?? ExApp.ActiveWorkbook).Name;
                         if (workbookName != ExApp.ActiveWorkbook.Name)
                         {
                             wbHasBeenClosed = true;
@@ -1749,7 +1759,7 @@ namespace BrateLin.Managers
                     }
                     else
                     {
-                        workbookName = ExApp.Workbooks[sheetData[0]].Name;
+                        workbookName = (GetOpenWorkbook(sheetData[0]) ?? ExApp.ActiveWorkbook).Name;
                         if (workbookName != ExApp.ActiveWorkbook.Name)
                         {
                             wbHasBeenClosed = true;

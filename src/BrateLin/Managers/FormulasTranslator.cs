@@ -13,7 +13,8 @@ namespace BrateLin.Support
 
         // Словарь для перевода функции и ссылок с анилгийского на русский
         private static readonly Dictionary<string, string> TranslationDict;
-        private static readonly Regex WordRegex = new Regex(@"\b(\w+)\b", RegexOptions.Compiled);
+        // Слово вне строковой константы (константа в кавычках попадает в совпадение целиком и не переводится)
+        private static readonly Regex WordRegex = new Regex(@"""[^""]*""|\b(\w+)\b", RegexOptions.Compiled);
 
         // дельта на которую было сдвинуто начало иззакрывающей кавычки от константной строки
         // дельта счетчикается только для строковых констант
@@ -81,17 +82,8 @@ namespace BrateLin.Support
 
         public static string TranslateToRussian(string text)
         {
-            MatchCollection matches = WordRegex.Matches(text);
-
-
-            foreach (Match match in matches)
-            {
-                if (TranslationDict.TryGetValue(match.Value, out string translated))
-                {
-                    text = text.Replace(match.Value, translated);
-                }
-            }
-            return text;
+            return WordRegex.Replace(text, match =>
+                match.Groups[1].Success && TranslationDict.TryGetValue(match.Value, out string translated) ? translated : match.Value);
         }
 
 

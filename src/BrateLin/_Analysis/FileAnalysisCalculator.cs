@@ -187,10 +187,10 @@ namespace BrateLin.Entities
                                     if (workbookPart.WorkbookStylesPart.Stylesheet != null)
                                     {
                                         var cellStyles = workbookPart.WorkbookStylesPart.Stylesheet.CellStyles;
-                                        fileAnalysisReport.stylesNodeCount = (int)cellStyles.Count.Value;
+                                        fileAnalysisReport.stylesNodeCount = (int)(cellStyles?.Count?.Value ?? (uint)(cellStyles?.ChildElements.Count ?? 0));
 
                                         var styTable = workbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Cast<DocumentFormat.OpenXml.Spreadsheet.CellFormat>()
-                                .GroupBy(x => (int)x.FormatId.Value)
+                                .GroupBy(x => (int)(x.FormatId?.Value ?? 0))
                                 .ToList();
                                         fileAnalysisReport.usedStyles = (int)styTable.Count;
 
@@ -303,7 +303,7 @@ namespace BrateLin.Entities
             var cells = worksheetPart.Worksheet.Descendants<Cell>();
 
             Microsoft.Office.Interop.Excel.Worksheet excelSheet = null;
-            foreach (var workSheet in CalculationManager.ExApp.ActiveWorkbook.Sheets)
+            foreach (var workSheet in CalculationManager.ExApp.ActiveWorkbook.Worksheets)
             {
                 excelSheet = workSheet as Microsoft.Office.Interop.Excel.Worksheet;
                 if (sheet.Name == excelSheet.Name)
@@ -311,6 +311,8 @@ namespace BrateLin.Entities
                     break;
                 }
             }
+            if (sheet.Name != excelSheet?.Name)
+                return "-"; // листа из файла нет в открытой книге
 
             //наиболее быстрый способ узнать границы листе (бывает, что данные расположены не с 1 строки)
             Microsoft.Office.Interop.Excel.Range sheetRange = excelSheet.UsedRange;
@@ -432,7 +434,6 @@ namespace BrateLin.Entities
                 foreach (Cell cell in row.Elements<Cell>())
                 {
                     token.ThrowIfCancellationRequested();
-                    bool flag = false;
                     if (cell.CellFormula != null)
                     {
                         //$s - абсолютные
@@ -443,6 +444,7 @@ namespace BrateLin.Entities
 
                         foreach (string cellName in cellsName)
                         {
+                            bool flag = false;
                             string cellNameWithOutAbsolute = cellName.Replace("$", "");
 
                             if (CheckCellAddressInFormula(cellFormula, cellNameWithOutAbsolute, dependenceWorksheetName, checkingPattern))
@@ -481,6 +483,7 @@ namespace BrateLin.Entities
                                     dependCells.Add(cell_node);
                                     found++;
                                     ProgressReporter.Update(done, total, found);
+                                    break; // ячейка добавляется один раз, на какой бы из адресов она ни ссылалась
                                 }
                                 else if (cellReference != cellName)
                                 {
@@ -497,6 +500,7 @@ namespace BrateLin.Entities
                                     dependCells.Add(cell_node); 
                                     found++;
                                     ProgressReporter.Update(done, total, found);
+                                    break;
                                 }
                             }
                         }
@@ -513,7 +517,8 @@ namespace BrateLin.Entities
         {
             if (!currentSheetFlag)
             {
-                return worksheetName + "!";
+                // имя листа с пробелами и знаками формула берёт в кавычки
+                return Regex.IsMatch(worksheetName, @"^[\p{L}_][\w.]*$") ? worksheetName + "!" : "'" + worksheetName.Replace("'", "''") + "'!";
             }
             else
             {
@@ -556,7 +561,7 @@ namespace BrateLin.Entities
         {
             //провероям вхождения ячейки в текст полностью
             string checkingPatternWithAddress = checkingPattern + cellAddress;
-            if (formula.Contains(checkingPatternWithAddress))
+            if (Regex.IsMatch(formula, @"(?<![\w!.'])" + Regex.Escape(checkingPatternWithAddress) + @"(?!\d)"))
             {
                 return true;
             }
@@ -574,7 +579,7 @@ namespace BrateLin.Entities
             int rowNumber = int.Parse(match.Groups[2].Value);
 
             //шаблон поиска диапазонов в формуле
-            string rangePattern = Regex.Escape(checkingPattern) + @"([A-Z]+)([0-9]+):([A-Z]+)([0-9]+)";
+            string rangePattern = @"(?<![\w!.'])" + Regex.Escape(checkingPattern) + @"([A-Z]+)([0-9]+):([A-Z]+)([0-9]+)";
 
             MatchCollection ranges = Regex.Matches(formula, rangePattern);
 
