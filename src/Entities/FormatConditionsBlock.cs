@@ -209,7 +209,7 @@ namespace BrateLin.Entities.FormatConditionsBlock
         public void RestoreAll()
         {
             PaintRoot(null);
-            PaintAndSelect(null, null, Color.Empty);
+            UpdateData(null, Color.Empty);
         }
     }
 }

@@ -152,7 +152,7 @@ namespace BrateLin
             try
             {
                 // === ШАГ 0: Снять защиту со всех листов ===
-                foreach (Excel.Worksheet ws in workbook.Sheets)
+                foreach (Excel.Worksheet ws in workbook.Worksheets)
                 {
                     try { ((Excel._Worksheet)ws).Unprotect(); } catch { }
                 }
@@ -182,7 +182,8 @@ namespace BrateLin
                     try
                     {
                         dynamic refersTo = name.RefersTo;
-                        if (refersTo != null && refersTo.Contains("["))
+                        // внешняя ссылка: [Книга]Лист! (Таблица1[Столбец] - ссылка на таблицу этой книги)
+                        if (refersTo != null && System.Text.RegularExpressions.Regex.IsMatch(refersTo, @"\[[^\[\]]+\][^\[\]]*!"))
                         {
                             try
                             {
@@ -205,7 +206,7 @@ namespace BrateLin
                 // === ШАГ 3: Удалить таблицы запросов (QueryTable) ===
                 if (Managers.SettingsManager.RemoveLinksQueryTableSet)
                 {
-                    foreach (Excel.Worksheet sheet in workbook.Sheets)
+                    foreach (Excel.Worksheet sheet in workbook.Worksheets)
                     {
                         foreach (Excel.QueryTable qt in sheet.QueryTables)
                         {

@@ -43,7 +43,7 @@ namespace BrateLin.Entities.FormatConditionsBlock
             if (sender != null)
             {
                 Microsoft.Office.Interop.Excel.Worksheet sheet = sender as Microsoft.Office.Interop.Excel.Worksheet;
-                CheckFCMAndDelete(sender.ToString());
+                CheckFCMAndDelete(GetWorkbookFromWorksheet(sheet)?.Name);
                 CheckAllMacrosBeforeClosing(sheet, null);
             }
         }
@@ -61,7 +61,7 @@ namespace BrateLin.Entities.FormatConditionsBlock
             if (sender != null)
             {
                 Microsoft.Office.Interop.Excel.Workbook workbook = sender as Microsoft.Office.Interop.Excel.Workbook;
-                CheckFCMAndDelete(sender.ToString());
+                CheckFCMAndDelete(workbook?.Name);
                 CheckAllMacrosBeforeClosing(null, workbook);
             }
         }

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Linq;
+using BrateLin.Entities.FormatConditionsBlock;
 using BrateLin.Entities.FormatConditionsBlock.MacrosSection.Axes;
 using BrateLin.Managers;
 using Microsoft.Office.Interop.Excel;
@@ -22,7 +23,7 @@ namespace BrateLin.Tests
                 s.Cell("A1").Value = 1; s.Cell("A2").Value = 2;
                 s.Cell("B1").FormulaA1 = "A1*2"; s.Cell("B2").FormulaA1 = "A2*2";
                 s.Cell("C1").FormulaA1 = "SUM(A1:A2)+7";
-                s.Cell("D1").Value = "метка";
+                s.Cell("D1").Value = "метка=1"; s.Cell("E1").Value = 3; s.Cell("E2").Value = 3;
                 wb.AddWorksheet("Лист2").Cell("A1").Value = 5;
             });
             return (Worksheet)ExcelBook.App.ActiveSheet;
@@ -62,6 +63,7 @@ namespace BrateLin.Tests
             Assert.Equal(Ole(SettingsManager.UniqueFormulaColorSet), Colours(sheet.Range["C1"]).First());
             Assert.Empty(Colours(sheet.Range["D1"])); // текст и пустые - без заливки (прозрачный цвет)
             Assert.True(sheet.Range["D1"].FormatConditions.Count > 0);
+            Assert.Equal(new[] { Ole(SettingsManager.NumberCellColorSet) }, Colours(sheet.Range["E2"])); // равные числа - не копия формулы
             MacrosLib.RemoveAllHighlighting();
         }
 
@@ -80,6 +82,24 @@ namespace BrateLin.Tests
             MacrosLib.HighlightingCells();
             MacrosLib.RemoveAllHighlighting();
             Assert.Equal(0, sheet.Cells.FormatConditions.Count);
+        }
+
+        [Fact]
+        public void WindowPaintingIsRemovedWhenItsSheetIsDeletedOrItsBookClosed()
+        {
+            var sheet = OpenBook();
+            var onSecond = ((Worksheet)ExcelBook.App.ActiveWorkbook.Worksheets["Лист2"]).Range["A1"];
+            new FCFormManager().PaintAndSelect(onSecond, onSecond, SettingsManager.InfluenceCellColorSet);
+            var onFirst = sheet.Range["A1:A2"];
+            new FCFormManager().PaintAndSelect(onFirst, onFirst, SettingsManager.InfluenceCellColorSet);
+
+            onSecond.Worksheet.Delete();
+            Assert.Equal(0, onSecond.FormatConditions.Count);
+
+            new FCFormManager().PaintAndSelect(onFirst, onFirst, SettingsManager.InfluenceCellColorSet);
+            OpenBook(); // закрывается не последняя книга
+            ((Workbook)sheet.Parent).Close(false);
+            Assert.Equal(0, onFirst.FormatConditions.Count);
         }
 
         [Fact]

@@ -35,6 +35,14 @@ namespace BrateLin.Tests
             Assert.Equal(1, report.hiddenNamedRanges);
             Assert.Equal(new FileInfo(book.FullName).Length, report.fileSizeStats.FinalSize + report.fileSizeStats.OtherSize, 0);
             Assert.True(report.fileSizeStats.sizeDict[FileSizeEnum.StylesSize].Size > 0);
+
+            // удаление имён со ссылками на другие книги не трогает ссылки на таблицы этой книги
+            book.Names.Add("Внешнее", "='[Other.xlsx]Лист1'!$A$1");
+            book.Names.Add("Столбец", "=Таблица1[Сумма]");
+            Managers.SettingsManager.DeleteAllRangesWithExternalRefernces = true;
+            FileAnalysisCalculator.CalculateAllValues(book.FullName);
+            Managers.SettingsManager.DeleteAllRangesWithExternalRefernces = false;
+            Assert.Equal(new[] { "Видимое", "Скрытое", "Столбец" }, book.Names.Cast<Microsoft.Office.Interop.Excel.Name>().Select(n => n.Name).OrderBy(n => n));
         }
 
         [Fact]

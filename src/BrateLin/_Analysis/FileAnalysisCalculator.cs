@@ -145,7 +145,7 @@ namespace BrateLin.Entities
                         }
                     }
 
-                    if (name.RefersTo.ToString().Contains("["))
+                    if (Regex.IsMatch(name.RefersTo.ToString(), @"\[[^\[\]]+\][^\[\]]*!")) // [Книга]Лист!, не Таблица1[Столбец]
                     {
                         if (fileAnalysisReport.removeAllExternalRefsFlag)
                         {

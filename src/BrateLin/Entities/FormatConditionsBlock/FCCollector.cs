@@ -200,7 +200,7 @@ public static class FCCollector
     /// </summary>
     private static bool CheckOurFC(Microsoft.Office.Interop.Excel.FormatCondition formatCondition, FCData fCData, int FormulaValue)
     {
-        if ((formatCondition.AppliesTo.Address.Contains(fCData.SelectedRange.Address) && (formatCondition.Interior.Color == System.Drawing.ColorTranslator.ToOle(fCData.SelectedColor))) &&
+        if ((("," + formatCondition.AppliesTo.Address + ",").Contains("," + fCData.SelectedRange.Address + ",") && (formatCondition.Interior.Color == System.Drawing.ColorTranslator.ToOle(fCData.SelectedColor))) &&
             (formatCondition.Type == (int)_FCType) && (formatCondition.Formula1 == ("=" + FormulaValue.ToString())) && formatCondition.StopIfTrue)
         {
             return true;

@@ -60,11 +60,6 @@ namespace BrateLin.Entities.FormatConditionsBlock.MacrosSection.CartographicPain
 
         public void StartProcessing()
         {
-            #region Предварительные остановки
-            if (ChiefAxesFCMacros.Instance.isWork)
-                ChiefAxesFCMacros.Instance.PauseAxesWork();
-            #endregion
-
             CartographicStorage storage = new CartographicStorage(_formulaStartValue);
             _formulaStartValue++;
 
@@ -74,6 +69,11 @@ namespace BrateLin.Entities.FormatConditionsBlock.MacrosSection.CartographicPain
             Excel.Range visibleRange = CalculationManager.ExApp.ActiveWindow.VisibleRange;
             if (visibleRange is null)
                 return;
+
+            #region Предварительные остановки
+            if (ChiefAxesFCMacros.Instance.isWork)
+                ChiefAxesFCMacros.Instance.PauseAxesWork();
+            #endregion
 
             storage.VisibleRange = visibleRange;
 
@@ -220,10 +220,10 @@ namespace BrateLin.Entities.FormatConditionsBlock.MacrosSection.CartographicPain
                     var info = pair.Value;
                     bool isRight = false, isDown = false;
                     if (cells.TryGetValue((row, col - 1), out var leftInfo) &&
-                        leftInfo.FormulaR1C1 == info.FormulaR1C1 && leftInfo.Formula != "")
+                        leftInfo.FormulaR1C1 == info.FormulaR1C1 && leftInfo.Formula.StartsWith("="))
                         isRight = true;
                     if (cells.TryGetValue((row - 1, col), out var upInfo) &&
-                        upInfo.FormulaR1C1 == info.FormulaR1C1 && upInfo.Formula != "")
+                        upInfo.FormulaR1C1 == info.FormulaR1C1 && upInfo.Formula.StartsWith("="))
                         isDown = true;
 
                     string cellAdress = info.cellAddress;
@@ -248,17 +248,17 @@ namespace BrateLin.Entities.FormatConditionsBlock.MacrosSection.CartographicPain
                         cellType = CartographicStorage.CellType.FormulaCopiedDown;
                         classificationFlag = true;
                     }
-                    else if (UniqueFormulas && formula.Contains("["))
+                    else if (UniqueFormulas && formula.StartsWith("=") && formula.Contains("["))
                     {
                         cellType = CartographicStorage.CellType.FormulaReferencingAnotherWorkbook;
                         classificationFlag = true;
                     }
-                    else if (UniqueFormulas && formula.Contains("!"))
+                    else if (UniqueFormulas && formula.StartsWith("=") && formula.Contains("!"))
                     {
                         cellType = CartographicStorage.CellType.FormulaReferencingAnotherWorksheet;
                         classificationFlag = true;
                     }
-                    else if (!string.IsNullOrEmpty(formula) && (formula.Contains("=")))
+                    else if (!string.IsNullOrEmpty(formula) && (formula.StartsWith("=")))
                     {
                         cellType = CartographicStorage.CellType.UniqueFormula;
                         classificationFlag = true;
@@ -311,7 +311,7 @@ namespace BrateLin.Entities.FormatConditionsBlock.MacrosSection.CartographicPain
             {
                 if (kvp.Value != null && kvp.Value != "")
                 {
-                    int paraSize = 30;
+                    int paraSize = 23; // адрес до 10 знаков (XFD1048576): 23 адреса укладываются в 255 знаков строки диапазона
                     string[] rangeArray = kvp.Value.Split(';').Where(s => !string.IsNullOrWhiteSpace(s)).ToArray();
                     int i = 0;
                     while (i < rangeArray.Length)
