@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using BrateLin.Entities;
 using System.Threading;
 using System.Windows.Forms;
+using BrateLin.Entities;
 using BrateLin.Managers;
 using Microsoft.Office.Interop.Excel;
 using Xunit;
