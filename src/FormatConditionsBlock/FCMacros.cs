@@ -15,6 +15,11 @@ namespace BrateLin
         public static Excel.Application ExApp { get; set; }
 
         /// <summary>
+        /// Ссылка на другую книгу: [Книга]Лист! (Таблица1[Столбец] - ссылка на таблицу этой книги)
+        /// </summary>
+        public const string ExternalReferencePattern = @"\[[^\[\]]+\][^\[\]]*!";
+
+        /// <summary>
         /// Задаёт выделенным ячейкам числовой формат из настроек макроса
         /// </summary>
         public static void FormatMacro()
@@ -182,8 +187,7 @@ namespace BrateLin
                     try
                     {
                         dynamic refersTo = name.RefersTo;
-                        // внешняя ссылка: [Книга]Лист! (Таблица1[Столбец] - ссылка на таблицу этой книги)
-                        if (refersTo != null && System.Text.RegularExpressions.Regex.IsMatch(refersTo, @"\[[^\[\]]+\][^\[\]]*!"))
+                        if (refersTo != null && System.Text.RegularExpressions.Regex.IsMatch(refersTo, ExternalReferencePattern))
                         {
                             try
                             {

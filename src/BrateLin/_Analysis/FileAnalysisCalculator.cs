@@ -145,7 +145,7 @@ namespace BrateLin.Entities
                         }
                     }
 
-                    if (Regex.IsMatch(name.RefersTo.ToString(), @"\[[^\[\]]+\][^\[\]]*!")) // [Книга]Лист!, не Таблица1[Столбец]
+                    if (Regex.IsMatch(name.RefersTo.ToString(), MacrosLib.ExternalReferencePattern))
                     {
                         if (fileAnalysisReport.removeAllExternalRefsFlag)
                         {
