@@ -191,26 +191,23 @@ namespace BrateLin
             {
                 var rootCell = await searchTask;
 
-                dynamic finalActiveCell = activeCell;
-                CellNode? finalRootCell = rootCell;
                 bool finalStopped = cts.Token.IsCancellationRequested;
-                Microsoft.Office.Interop.Excel.Application finalExApp = excelApp;
 
                 ExcelAsyncUtil.QueueAsMacro(() =>
                 {
                     try
                     {
-                        if (finalActiveCell != null && finalActiveCell.Worksheet.Application.Visible)
+                        if (activeCell != null && activeCell.Worksheet.Application.Visible)
                         {
-                            finalActiveCell.Worksheet.Activate();
-                            finalActiveCell.Select();
+                            activeCell.Worksheet.Activate();
+                            activeCell.Select();
                         }
-                        if (finalRootCell != null && finalStopped || finalRootCell != null && !cts.IsCancellationRequested)
+                        if (rootCell != null && finalStopped || rootCell != null && !cts.IsCancellationRequested)
                         {
                             CloseProgressForm();
-                            if (finalRootCell != null)
+                            if (rootCell != null)
                             {
-                                DependenceFormulaForm dependenceFormulaForm = new DependenceFormulaForm(finalExApp, finalRootCell.Location, finalRootCell);
+                                DependenceFormulaForm dependenceFormulaForm = new DependenceFormulaForm(excelApp, rootCell.Location, rootCell);
                                 dependenceFormulaForm.Show();
                             }
                         }
@@ -261,23 +258,20 @@ namespace BrateLin
             {
                 var rootCell = await searchTask;
 
-                dynamic finalActiveCell = activeCell;
-                CellNode? finalRootCell = rootCell;
                 bool finalStopped = cts.Token.IsCancellationRequested;
-                Microsoft.Office.Interop.Excel.Application finalExApp = excelApp;
 
                 ExcelAsyncUtil.QueueAsMacro(() =>
                 {
                     try
                     {
-                        if (finalRootCell != null && finalStopped || finalRootCell != null && !cts.IsCancellationRequested)
+                        if (rootCell != null && finalStopped || rootCell != null && !cts.IsCancellationRequested)
                         {
                             CloseProgressForm();
-                            if (finalRootCell != null)
+                            if (rootCell != null)
                             {
-                                string? workbookName = finalExApp.ActiveWorkbook.Name;
+                                string? workbookName = excelApp.ActiveWorkbook.Name;
 
-                                DependenceFormulaForm? existingForm = FormManager.GetOpenedDependForm(workbookName, finalRootCell.Location);
+                                DependenceFormulaForm? existingForm = FormManager.GetOpenedDependForm(workbookName, rootCell.Location);
                                 if (existingForm != null)
                                 {
                                     if (existingForm.InvokeRequired)
@@ -288,13 +282,13 @@ namespace BrateLin
                                         }));
                                         existingForm.BeginInvoke((System.Action)(() =>
                                         {
-                                            existingForm.SetNewRootTree(finalRootCell);
+                                            existingForm.SetNewRootTree(rootCell);
                                         }));
                                     }
                                     else
                                     {
                                         existingForm.Activate();
-                                        existingForm.SetNewRootTree(finalRootCell);
+                                        existingForm.SetNewRootTree(rootCell);
                                     }
                                 }
                                 else
@@ -309,7 +303,7 @@ namespace BrateLin
                             // Завершаем фоновый поток с формой ожидания и закрываем форму
                             CloseProgressForm();
                         }
-                        ((Range)finalActiveCell).Activate();
+                        ((Range)activeCell).Activate();
                     }
                     catch (Exception ex)
                     {
@@ -429,7 +423,7 @@ namespace BrateLin
         [ExcelCommand]
         public static async void CallShortCutPasteMacro()
         {
-            Application ExApp = (Application)ExcelDnaUtil.Application;
+            Application excelApp = (Application)ExcelDnaUtil.Application;
             try
             {
                 if (!LicenseManager.IsActive && !LicenseManager.IsLicenseValidLocal())
@@ -437,12 +431,12 @@ namespace BrateLin
                     LicenseManager.ShowLicenseForm();
                     return;
                 }
-                dynamic original = ExApp.ActiveCell;
+                dynamic original = excelApp.ActiveCell;
                 if (original == null)
                 {
                     return;
                 }
-                dynamic differSheet = ExApp.ActiveSheet; // предполагаем, что это можно записать так
+                dynamic differSheet = excelApp.ActiveSheet; // предполагаем, что это можно записать так
                 if (differSheet == null)
                 {
                     return;
@@ -453,7 +447,7 @@ namespace BrateLin
             {
                 try
                 {
-                    ExApp.Interactive = true;
+                    excelApp.Interactive = true;
                 }
                 catch
                 {
@@ -464,7 +458,7 @@ namespace BrateLin
         [ExcelCommand]
         public static async void CallShortCutFillMacro()
         {
-            Application ExApp = (Application)ExcelDnaUtil.Application;
+            Application excelApp = (Application)ExcelDnaUtil.Application;
             try
             {
                 if (!LicenseManager.IsActive && !LicenseManager.IsLicenseValidLocal())
@@ -472,23 +466,22 @@ namespace BrateLin
                     LicenseManager.ShowLicenseForm();
                     return;
                 }
-                dynamic original = ExApp.ActiveCell;
+                dynamic original = excelApp.ActiveCell;
                 if (original == null)
                 {
                     return;
                 }
-                dynamic differSheet = ExApp.ActiveSheet; // предполагаем, что это можно записать так
+                dynamic differSheet = excelApp.ActiveSheet; // предполагаем, что это можно записать так
                 if (differSheet == null)
                 {
                     return;
                 }
-                dynamic origLocation = Location.From(original, ExApp.ActiveWorkbook);
+                dynamic origLocation = Location.From(original, excelApp.ActiveWorkbook);
                 MessageBoxForm messageBoxForm = new MessageBoxForm
                 {
                     StartPosition = FormStartPosition.CenterParent,
                     TopMost = true
                 };
-                Application excelApp = ExApp;
                 IntPtr _lastActiveExcelWindow = IntPtr.Zero;
                 AppEvents_WindowActivateEventHandler? windowActivateHandler = null;
                 windowActivateHandler = (wb, wn) =>
@@ -543,14 +536,14 @@ namespace BrateLin
                         EditCellInsertionHelper editHelper;
                         if (newRange != null)
                         {
-                            string cellZero8 = newRange.Address(RowAbsolute: false, ColumnAbsolute: false, ReferenceStyle: XlReferenceStyle.xlA1, External: false);
-                            string? cellsEvent2 = $"{cellZero8}{original.Address(RowAbsolute: false, ColumnAbsolute: false, ReferenceStyle: XlReferenceStyle.xlA1, External: false)}";
+                            string newRangeAddress = newRange.Address(RowAbsolute: false, ColumnAbsolute: false, ReferenceStyle: XlReferenceStyle.xlA1, External: false);
+                            string? changedCells = $"{newRangeAddress}{original.Address(RowAbsolute: false, ColumnAbsolute: false, ReferenceStyle: XlReferenceStyle.xlA1, External: false)}";
                             newRange.Select();
-                            editHelper = EditCellInsertionHelperService.RequestAction(ExApp, cellsEvent2);
+                            editHelper = EditCellInsertionHelperService.RequestAction(excelApp, changedCells);
                         }
                         else
                         {
-                            editHelper = EditCellInsertionHelperService.RequestAction(ExApp);
+                            editHelper = EditCellInsertionHelperService.RequestAction(excelApp);
                         }
                     }
                     catch
@@ -570,15 +563,15 @@ namespace BrateLin
             catch (Exception ex)
             {
                 // сброс защиты чтобы $1s чисел сработало
-                ExApp.ScreenUpdating = true;
-                ExApp.Interactive = true;
+                excelApp.ScreenUpdating = true;
+                excelApp.Interactive = true;
             }
         }
 
         [ExcelCommand]
         public static async void CallShortCutAxisMacro()
         {
-            Application ExApp = (Application)ExcelDnaUtil.Application;
+            Application excelApp = (Application)ExcelDnaUtil.Application;
             try
             {
                 if (!LicenseManager.IsActive && !LicenseManager.IsLicenseValidLocal())
@@ -586,23 +579,22 @@ namespace BrateLin
                     LicenseManager.ShowLicenseForm();
                     return;
                 }
-                dynamic original = ExApp.ActiveCell;
+                dynamic original = excelApp.ActiveCell;
                 if (original == null)
                 {
                     return;
                 }
-                dynamic differSheet = ExApp.ActiveSheet; // предполагаем, что это можно записать так
+                dynamic differSheet = excelApp.ActiveSheet; // предполагаем, что это можно записать так
                 if (differSheet == null)
                 {
                     return;
                 }
-                dynamic origLocation = Location.From(original, ExApp.ActiveWorkbook);
+                dynamic origLocation = Location.From(original, excelApp.ActiveWorkbook);
                 MessageBoxForm messageBoxForm = new MessageBoxForm
                 {
                     StartPosition = FormStartPosition.CenterParent,
                     TopMost = true
                 };
-                Application excelApp = ExApp;
                 IntPtr _lastActiveExcelWindow = IntPtr.Zero;
                 AppEvents_WindowActivateEventHandler? windowActivateHandler = null;
                 windowActivateHandler = (wb, wn) =>
@@ -655,7 +647,7 @@ namespace BrateLin
                         else messageBoxForm.BringToFront();
                         // запускаем
                         MacrosLib.FormatAxis(differSheet);
-                        EditCellInsertionHelper editHelper = EditCellInsertionHelperService.RequestAction(ExApp);
+                        EditCellInsertionHelper editHelper = EditCellInsertionHelperService.RequestAction(excelApp);
                     }
                     catch (Exception ex)
                     {
@@ -674,8 +666,8 @@ namespace BrateLin
             catch (Exception ex)
             {
                 // сброс защиты чтобы $1s чисел сработало
-                ExApp.ScreenUpdating = true;
-                ExApp.Interactive = true;
+                excelApp.ScreenUpdating = true;
+                excelApp.Interactive = true;
             }
 
         }
@@ -684,7 +676,7 @@ namespace BrateLin
         [ExcelCommand]
         public static async void CallShortCutRemoveExternalLinksMacro()
         {
-            Application ExApp = (Application)ExcelDnaUtil.Application;
+            Application excelApp = (Application)ExcelDnaUtil.Application;
             try
             {
                 if (!LicenseManager.IsActive && !LicenseManager.IsLicenseValidLocal())
@@ -692,23 +684,22 @@ namespace BrateLin
                     LicenseManager.ShowLicenseForm();
                     return;
                 }
-                dynamic original = ExApp.ActiveCell;
+                dynamic original = excelApp.ActiveCell;
                 if (original == null)
                 {
                     return;
                 }
-                dynamic differSheet = ExApp.ActiveSheet; // предполагаем, что это можно записать так
+                dynamic differSheet = excelApp.ActiveSheet; // предполагаем, что это можно записать так
                 if (differSheet == null)
                 {
                     return;
                 }
-                dynamic origLocation = Location.From(original, ExApp.ActiveWorkbook);
+                dynamic origLocation = Location.From(original, excelApp.ActiveWorkbook);
                 RemoveLinksConfirmationForm form = new RemoveLinksConfirmationForm
                 {
                     StartPosition = FormStartPosition.CenterParent,
                     TopMost = true
                 };
-                Application excelApp = ExApp;
                 IntPtr _lastActiveExcelWindow = IntPtr.Zero;
                 AppEvents_WindowActivateEventHandler? windowActivateHandler = null;
                 windowActivateHandler = (wb, wn) =>
@@ -758,9 +749,9 @@ namespace BrateLin
                     dynamic formula = name.RefersTo;
                     System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(formula, @"\[([^\[\]]+)\]");
                     HashSet<string> matchesHash = new HashSet<string>(matches.Cast<System.Text.RegularExpressions.Match>().Select(m => $"{m.Groups[1].Value}".Trim()));
-                    foreach (string name2 in matchesHash)
+                    foreach (string bookName in matchesHash)
                     {
-                        form.ListLinks.Add(new FormulaNode(FormulaNode.NodeTypeEnum.String, name2));
+                        form.ListLinks.Add(new FormulaNode(FormulaNode.NodeTypeEnum.String, bookName));
                     }
                     ;
                 }
@@ -786,9 +777,9 @@ namespace BrateLin
                                 {
                                     System.Text.RegularExpressions.MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(f, @"\[([^\[\]]+)\]");
                                     HashSet<string> matchesHash = new HashSet<string>(matches.Cast<System.Text.RegularExpressions.Match>().Select(m => $"{m.Groups[1].Value}".Trim()));
-                                    foreach (string name2 in matchesHash)
+                                    foreach (string bookName in matchesHash)
                                     {
-                                        form.ListLinks.Add(new FormulaNode(FormulaNode.NodeTypeEnum.String, name2));
+                                        form.ListLinks.Add(new FormulaNode(FormulaNode.NodeTypeEnum.String, bookName));
                                     }
                                 }
                             }
@@ -805,8 +796,8 @@ namespace BrateLin
             catch (Exception ex)
             {
                 // сброс защиты чтобы $1s чисел сработало
-                ExApp.ScreenUpdating = true;
-                ExApp.Interactive = true;
+                excelApp.ScreenUpdating = true;
+                excelApp.Interactive = true;
             }
         }
 

@@ -222,22 +222,21 @@ namespace BrateLin
                     
                     if (pSheet != cellSheetName)
                     {
-                        int rangeIndex2 = 1;
+                        int linkIndex = 1;
                         while (true)
                         {
                             token.ThrowIfCancellationRequested();
                             try
                             {
-                                var nestedRange = cell.NavigateArrow(false, rangeIndex, rangeIndex2++);
+                                var nestedRange = cell.NavigateArrow(false, rangeIndex, linkIndex++);
                                 if (nestedRange == null)
                                     break;
                                 var nSheet = nestedRange.Worksheet.Name;
                                 var nAddress = nestedRange.Address.Replace("$", "");
-                                var nWorkbook = workbookName;
-                                string nWorkbookLocation = nSheet.Replace("'", "''");
+                                string nWorksheetName = nSheet.Replace("'", "''");
                                 var node = new CellNode
                                 {
-                                    Location = new Location(nWorkbook, nWorkbookLocation, nAddress),
+                                    Location = new Location(workbookName, nWorksheetName, nAddress),
                                     Depth = 1,
                                     Name = nSheet + "!" + nAddress
                                 };

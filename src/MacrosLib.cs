@@ -254,7 +254,7 @@ namespace BrateLin
                             }
                         }
                     }
-                    catch (Exception ex41)
+                    catch (Exception exModel)
                     {
                         skippedLinks++;
                     }

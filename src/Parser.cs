@@ -513,7 +513,7 @@ namespace BrateLin
 					};
 
 				case "StructuredReference":
-					var srTableName = (string)null;
+					string srTableName = null;
 					var srColumns = new List<string>();
 					var srSpecifiers = new List<string>();
 
@@ -610,14 +610,12 @@ namespace BrateLin
 
 		private static Location GetLocationWithSheetName(ParseTreeNode node, string cellsLink, string workbookName)
 		{
-			Location loc;
 			// connection with simple sheet name (i.e. just one worksheet name)
 			if (node.ChildNodes[0].ChildNodes[0].Term.Name == "SheetNameToken")
 			{
 				var worksheetName = node.ChildNodes[0].ChildNodes[0].Token.Text;
 				worksheetName = worksheetName.Remove(worksheetName.Length - 1);
-				loc = new Location(workbookName, worksheetName, cellsLink);
-				return loc;
+				return new Location(workbookName, worksheetName, cellsLink);
 			}
 
 			if (node.ChildNodes[0].ChildNodes[0].Term.Name == "RefErrorToken") //A formula containing "#REF!" cannot be recognized
@@ -631,8 +629,7 @@ namespace BrateLin
 				var worksheetName = node.ChildNodes[0].ChildNodes[1].Token.Text;
 				// 2 stands for the closing quote and the exclamation mark at the end of the worksheet name
 				worksheetName = worksheetName.Remove(worksheetName.Length - 2);
-				loc = new Location(workbookName, worksheetName, cellsLink);
-				return loc;
+				return new Location(workbookName, worksheetName, cellsLink);
 			}
 
 			// connection with sheet name inside different workbook
@@ -652,8 +649,7 @@ namespace BrateLin
 				}
 				var worksheetName = node.ChildNodes[0].ChildNodes[2].Token.Text;
 				worksheetName = worksheetName.TrimEnd('!').TrimEnd('\'');
-				loc = new Location(fileFolderPath, fileName, worksheetName, cellsLink);
-				return loc;
+				return new Location(fileFolderPath, fileName, worksheetName, cellsLink);
 			}
 
 			// connection with sheet name inside different (unsaved) workbook
@@ -664,8 +660,7 @@ namespace BrateLin
 				var fileName = fileNode.ChildNodes[1].Token.Text.TrimStart('[').TrimEnd(']');
 				var worksheetName = node.ChildNodes[0].ChildNodes[2].Token.Text;
 				worksheetName = worksheetName.TrimEnd('!').TrimEnd('\'');
-				loc = new Location(fileFolderPath, fileName, worksheetName, cellsLink);
-				return loc;
+				return new Location(fileFolderPath, fileName, worksheetName, cellsLink);
 			}
 
 			// connection to external file (without worksheet name)
@@ -676,8 +671,7 @@ namespace BrateLin
 				var filename = fileNode.ChildNodes[0].Token.Text.TrimStart('[').TrimEnd(']');
 				var worksheetName = node.ChildNodes[0].ChildNodes[1].Token.Text;
 				worksheetName = worksheetName.TrimEnd('!').TrimEnd('\'');
-				loc = new Location(fileFolderPath, filename, worksheetName, cellsLink);
-				return loc;
+				return new Location(fileFolderPath, filename, worksheetName, cellsLink);
 			}
 
 			throw new ApplicationException("Unknown type of reference");

@@ -458,9 +458,9 @@ namespace BrateLin.Entities
                             }
                             else if (cell.InnerText != "" && cell.CellFormula.SharedIndex != null)
                             {
-                                sharedFormulas.TryGetValue(cell.CellFormula.SharedIndex.Value, out string cellFormulaFake);
+                                sharedFormulas.TryGetValue(cell.CellFormula.SharedIndex.Value, out string sharedFormula);
 
-                                if (cellFormulaFake != null)
+                                if (sharedFormula != null)
                                 {
                                     flag = true;
                                 }
@@ -487,13 +487,12 @@ namespace BrateLin.Entities
                                 }
                                 else if (cellReference != cellName)
                                 {
-                                    string cellNameWithOutAbsolute1 =  cellReference.Replace("$", "");;
-                                    string wideRangeDependenceWorksheetName1 = dependenceWorksheetName.Replace("'", "''");
+                                    string cellReferenceWithOutAbsolute = cellReference.Replace("$", "");
 
                                     CellNode cell_node = new CellNode
                                     {
-                                        Name = cellNameWithOutAbsolute1,
-                                        Location = new Location(workbookName, wideRangeDependenceWorksheetName1, cellNameWithOutAbsolute1),
+                                        Name = cellReferenceWithOutAbsolute,
+                                        Location = new Location(workbookName, wideRangeDependenceWorksheetName, cellReferenceWithOutAbsolute),
                                         Depth = 1
                                     };
 

@@ -232,7 +232,7 @@ namespace BrateLin.Forms
             }
 
             _currentNode = node;
-            CheckSomeCondition(node);
+            SetNodeTypeFlags(node);
             HighlightingFullFormula(node.StartIndex, node.Length);
 
             // Определение книги владельца
@@ -268,7 +268,7 @@ namespace BrateLin.Forms
             }
         }
 
-        private void CheckSomeCondition(FormulaNode? node)
+        private void SetNodeTypeFlags(FormulaNode? node)
         {
             if (node != null && node.Type == "CellLink")
             {

@@ -611,11 +611,11 @@ namespace BrateLin.Managers
                 double numDouble = Convert.ToDouble(value);
                 if (numDouble < 0)
                 {
-                    return (object)Math.Ceiling(numDouble);
+                    return Math.Ceiling(numDouble);
                 }
                 else if (numDouble > 0)
                 {
-                    return (object)Math.Floor(numDouble);
+                    return Math.Floor(numDouble);
                 }
                 else
                 {
@@ -938,8 +938,7 @@ namespace BrateLin.Managers
                     cellValue = ExApp[rootAddress, null].get_Value(System.Type.Missing);
                 }
 
-                object result = ProcessRawValue(cellValue, null);
-                return result;
+                return ProcessRawValue(cellValue, null);
             }
             catch (Exception ex)
             {

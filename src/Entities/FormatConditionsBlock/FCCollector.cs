@@ -164,13 +164,13 @@ public static class FCCollector
         {
             try
             {
-                var FormatConditions1 = fCData.SelectedRange.FormatConditions;
-                dynamic Count = FormatConditions1.Count;
-                for (int i = 1; i <= Count; i++)
+                var formatConditions = fCData.SelectedRange.FormatConditions;
+                dynamic count = formatConditions.Count;
+                for (int i = 1; i <= count; i++)
                 {
-                    if (FormatConditions1[i].Type == (int)_FCType)
+                    if (formatConditions[i].Type == (int)_FCType)
                     {
-                        dynamic fc = FormatConditions1[i];
+                        dynamic fc = formatConditions[i];
                         if (CheckOurFC(fc, fCData, formulaValue) && fc.AppliesTo.Address != fCData.SelectedRange.Address)
                         {
                             fCData.SelectedRange = fc.AppliesTo;
@@ -179,8 +179,8 @@ public static class FCCollector
                     }
                 }
 
-                Count = fCData.SelectedRange.FormatConditions.Count;
-                for (int i = 1; i <= Count; i++)
+                count = fCData.SelectedRange.FormatConditions.Count;
+                for (int i = 1; i <= count; i++)
                 {
                     dynamic fc = fCData.SelectedRange.FormatConditions[i];
 
